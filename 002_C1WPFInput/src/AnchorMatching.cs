@@ -1,0 +1,51 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using C1.WPF.Core;
+namespace C1.WPF.Input
+{
+	// Summary:
+	//     Specifies the matching behavior between two related anchors.
+	public struct AnchorMatching
+	{
+		// Summary:
+		//     Gets or sets the anchor position of the fixed element.
+		//     
+		// Returns:
+		//     The anchor position of the fixed element.
+		public Anchor FixedElementAnchor { get; set; }
+		//
+		// Summary:
+		//     Gets or sets the anchor position of the movable element.
+		//     
+		// Returns:
+		//     The anchor position of the movable element.
+		public Anchor MoveableElementAnchor { get; set; }
+
+		/// <summary>
+		/// Two matchings are equal when both the fixed and the movable anchors match.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			var am = (AnchorMatching)obj;
+			return am.FixedElementAnchor == this.FixedElementAnchor &&
+				am.MoveableElementAnchor == this.MoveableElementAnchor;
+		}
+		public override int GetHashCode()
+		{
+			// Combines both anchors so that equal matchings always produce equal hash codes.
+			return this.FixedElementAnchor.GetHashCode() | this.MoveableElementAnchor.GetHashCode();
+		}
+		/// <summary>
+		/// Defined through Equals so that == and != always agree with it.
+		/// </summary>
+		public static bool operator ==(AnchorMatching am1, AnchorMatching am2)
+		{
+			return am1.Equals(am2);
+		}
+		public static bool operator !=(AnchorMatching am1, AnchorMatching am2)
+		{
+			return !am1.Equals(am2);
+		}
+	}
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.ComponentModel;
+using C1.WPF.Core;
+using C1.Util.Licensing;
+
+namespace C1.WPF.Input
+{
+	// Summary:
+	//     Container for content that does not shrink when its content is reduced in Size.
+	public class AutoSizeContentPresenter : ContentPresenter
+	{
+		/// <summary>
+		/// Largest size reported so far in a growing mode. It is updated only in GrowOnly and
+		/// GrowHorizontally.
+		/// </summary>
+		private Size _cachedSize;
+
+		// Summary:
+		//     Instantiates a new instance of the AutoSizeContentPresenter class.
+		public AutoSizeContentPresenter()
+		{
+			LicenseHelper.Validate(typeof(AutoSizeContentPresenter), this);
+		}
+		// Summary:
+		//     Identifies the AutoSizeMode dependency property.
+		public static readonly DependencyProperty AutoSizeModeProperty = DependencyPropertyEx.Register<AutoSizeContentPresenter, AutoSizeMode>("AutoSizeMode", AutoSizeMode.GrowAndShrink, null,
+			(c, o, n) => c.OnAutoSizeModePropertyChanged(o, n));
+		// Summary:
+		//     Invalidates the auto size.
+		public void InvalidateAutoSize()
+		{
+			// Resetting to 0x0 lets the next measure start again from the current content size.
+			_cachedSize = default(Size);
+			this.InvalidateMeasure();
+		}
+		// Summary:
+		//     Measures  the size in layout required for child elements and determines their Size.
+		//     
+		// Parameters:
+		//   availableSize:
+		//     The available size passed on to the base measurement.
+		//
+		// Returns:
+		//     Always returns the required size.
+		protected override Size MeasureOverride(Size availableSize)
+		{
+			Size size = base.MeasureOverride(availableSize);
+			// Each dimension keeps its maximum across measures. For example, 100x20 then 60x30
+			// reports 100x30.
+			if (this.AutoSizeMode == AutoSizeMode.GrowOnly)
+			{
+				_cachedSize = new Size(Math.Max(_cachedSize.Width, size.Width), Math.Max(_cachedSize.Height, size.Height));
+				return _cachedSize;
+			}
+			else if (this.AutoSizeMode == AutoSizeMode.GrowHorizontally)
+			{
+				// Only the width is held. The height follows the content, so 100x20 then 60x30
+				// reports 100x30, and then 50x10 reports 100x10.
+				_cachedSize = new Size(Math.Max(_cachedSize.Width, size.Width), size.Height);
+				return _cachedSize;
+			}
+			// GrowAndShrink leaves the cache untouched, so a later switch back to a growing mode
+			// resumes from the old maximum.
+			return size;
+		}
+		// Summary:
+		//     Gets or sets the AutoSizeMode associated with this
+		//     presenter.
+		//     
+		// Returns:
+		//     A AutoSizeMode value that defines the size behavior.
+		public AutoSizeMode AutoSizeMode
+		{
+			get { return (AutoSizeMode)GetValue(AutoSizeModeProperty); }
+			set { SetValue(AutoSizeModeProperty, value); }
+		}
+
+		private void OnAutoSizeModePropertyChanged(AutoSizeMode oldValue, AutoSizeMode newValue)
+		{
+			if (newValue != oldValue)
+			{
+				// Changing the mode keeps the cached size. Only InvalidateAutoSize clears it.
+				this.InvalidateMeasure();
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+using C1.WPF.Internal;
+
+namespace C1.WPF.Core
+{
+    internal static class OrientationEx
+    {
+        internal static Orientation Opposite(this Orientation value)
+        {
+            // Any value that is not Horizontal maps to Horizontal.
+            return value == Orientation.Horizontal ? Orientation.Vertical : Orientation.Horizontal;
+        }
+    }
+}
