@@ -92,7 +92,7 @@ namespace C1.WPF.Core
         /// Bindings made here carry no marker, so a later call with overwriteIfAlreadySet false
         /// leaves them in place.
         /// </summary>
-        public static void SetBinding(this FrameworkElement target, DependencyProperty dp, object source, string sourcePropertyName, System.Windows.Data.BindingMode mode = BindingModeEx.Default, IValueConverter converter = null, bool overwriteIfAlreadySet = true)
+        public static void SetBinding(this FrameworkElement target, DependencyProperty dp, object source, string sourcePropertyName, System.Windows.Data.BindingMode mode = BindingModeEx.Default, IValueConverter converter = null, bool overwriteIfAlreadySet = true, bool bindsTwoWayByDefault = false)
         {
             if (!overwriteIfAlreadySet)
             {
@@ -106,7 +106,7 @@ namespace C1.WPF.Core
             target.SetBinding(dp, new Binding
             {
                 Path = new PropertyPath(sourcePropertyName),
-                Mode = mode,
+                Mode = bindsTwoWayByDefault && mode == System.Windows.Data.BindingMode.Default ? System.Windows.Data.BindingMode.TwoWay : mode,
                 BindsDirectlyToSource = true,
                 Source = source,
                 Converter = converter,

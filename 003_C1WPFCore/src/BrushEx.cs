@@ -8,7 +8,7 @@ namespace C1.WPF.Core
         /// Solid brushes get a new brush with alpha replaced. Other brushes are cloned and their
         /// Opacity scaled; for example, a = 128 turns 1.0 into about 0.502.
         /// </summary>
-        public static Brush WithAlpha(Brush brush, byte a)
+        public static Brush WithAlpha(this Brush brush, byte a)
         {
             if (brush is SolidColorBrush)
             {

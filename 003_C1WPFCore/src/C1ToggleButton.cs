@@ -85,7 +85,7 @@ namespace C1.WPF.Core
 
         private void InitializeModel()
         {
-            var helper = new C1TapHelper(this, preventMouseDown: false, preventMouseMove: true);
+            var helper = new C1TapHelper(this);
 
             // Makes the theme style keyed by C1ToggleButton apply instead of the base ToggleButton
             // style.

@@ -17,15 +17,16 @@ namespace C1.WPF.Core
 
         /// <summary>
         /// Both callbacks run after the value has changed, propertyChanging first, with old and new
-        /// values cast to P.
+        /// values cast to P. onChanged and onPropertyChangedAction are two names for the second
+        /// callback; when both are given, onChanged runs.
         /// </summary>
-        public static DependencyProperty Register<C, P>(string propertyName, P defaultValue, Action<C, P, P> propertyChanging = null, Action<C, P, P> propertyChanged = null)
+        public static DependencyProperty Register<C, P>(string propertyName, P defaultValue = default(P), Action<C, P, P> propertyChanging = null, Action<C, P, P> onChanged = null, Action<C, P, P> onPropertyChangedAction = null)
             where C : DependencyObject
         {
             return DependencyProperty.Register(propertyName, typeof(P), typeof(C), new PropertyMetadata(defaultValue, (d, args) =>
             {
                 propertyChanging?.Invoke(d as C, (P)args.OldValue, (P)args.NewValue);
-                propertyChanged?.Invoke(d as C, (P)args.OldValue, (P)args.NewValue);
+                (onChanged ?? onPropertyChangedAction)?.Invoke(d as C, (P)args.OldValue, (P)args.NewValue);
             }));
         }
     }

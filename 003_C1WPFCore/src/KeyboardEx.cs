@@ -53,6 +53,8 @@ namespace C1.WPF.Core
         /// </summary>
         public static bool IsCtrlPressed(this KeyEventArgs keyEvent) => Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl);
         public static bool IsShiftPressed(this KeyEventArgs keyEvent) => Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift);
+        public static bool IsCtrlPressed() => IsCtrlPressed(null);
+        public static bool IsShiftPressed() => IsShiftPressed(null);
         public static bool IsAltPressed(this KeyEventArgs keyEvent) => Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt);
 
         public static bool IsCommandPressed(this KeyEventArgs keyEvent) => false;

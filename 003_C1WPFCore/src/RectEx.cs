@@ -8,6 +8,7 @@ namespace C1.WPF.Core
 
         internal static void Inflate(ref Rect rect, double width, double height)
         {
+            Inflate(ref rect, width, height, width, height);
         }
 
         /// <summary>

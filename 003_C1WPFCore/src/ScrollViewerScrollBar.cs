@@ -206,9 +206,9 @@ namespace C1.WPF.Core
                     // Expand with animation
                     await C1Animation.AnimateAsync(
                         duration: TimeSpan.FromMilliseconds(200),
-                        delay: TimeSpan.Zero,
+                        startDelay: TimeSpan.Zero,
                         easing: C1Easing.CircleOut,
-                        updateAction: (p) =>
+                        action: (p) =>
                         {
                             if (Orientation == Orientation.Vertical)
                             {
@@ -267,9 +267,9 @@ namespace C1.WPF.Core
                     // Collapse with animation
                     await C1Animation.AnimateAsync(
                         duration: TimeSpan.FromMilliseconds(200),
-                        delay: TimeSpan.Zero,
+                        startDelay: TimeSpan.Zero,
                         easing: C1Easing.CircleOut,
-                        updateAction: (p) =>
+                        action: (p) =>
                         {
                             if (Orientation == Orientation.Vertical)
                             {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -146,6 +147,15 @@ namespace C1.WPF.Core
         internal static bool IsRTL(this Control view)
         {
             return view.FlowDirection == FlowDirection.RightToLeft;
+        }
+
+        /// <summary>
+        /// Gives the transform itself when it is a T, else the first T among the children of a
+        /// transform group, or null.
+        /// </summary>
+        internal static T GetTransform<T>(this Transform transform) where T : Transform
+        {
+            return transform as T ?? (transform as TransformGroup)?.Children.OfType<T>().FirstOrDefault();
         }
 
         /// <summary>
