@@ -98,7 +98,7 @@ namespace C1.WPF.Input
             SetBinding(ForegroundInternalProperty, BindingEx.From(new Binding(), this, x => x.Foreground, null));
             UpdateForeground();
 
-            if (!Windows.Interop.BrowserInteropHelper.IsBrowserHosted)
+            if (!System.Windows.Interop.BrowserInteropHelper.IsBrowserHosted)
             {
                 _elementHyperlink.RequestNavigate += (s, e) =>
                 {

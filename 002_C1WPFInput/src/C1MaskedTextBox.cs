@@ -47,7 +47,7 @@ namespace C1.WPF.Input
         /// Identifies the <see cref="TextMaskFormat"/> dependency property.
         /// </summary>
         public static readonly DependencyProperty TextMaskFormatProperty =
-            DependencyPropertyEx.Register<C1MaskedTextBox, MaskFormat>("TextMaskFormat", MaskFormat.IncludePrompt, null,
+            DependencyPropertyEx.Register<C1MaskedTextBox, MaskFormat>("TextMaskFormat", MaskFormat.IncludePromptOnly, null,
             (c, o, n) => c.OnTextMaskFormatPropertyChanged(o, n));
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace C1.WPF.Input
             // PromptPresenter.
             PromptChar = '_';
             SelectionChanged += C1MaskedTextBox_SelectionChanged;
-            TextMaskFormat = MaskFormat.IncludePrompt;
+            TextMaskFormat = MaskFormat.IncludePromptOnly;
             // A change to FrameworkElement.Language is forwarded to the obsolete Culture property,
             // so it reaches the mask.
             _langNotifier = new LanguageChangeNotifier(this, c => Culture = c);
@@ -477,7 +477,7 @@ namespace C1.WPF.Input
             // The current input is captured before the mask changes, with trailing spaces trimmed,
             // so it can be kept as plain text if the new mask is empty.
             bool wasEmpty = _tokenizedMask.IsEmpty;
-            var symbols = _tokenizedMask.GetTextSymbols(MaskFormat.IncludePrompt, 
+            var symbols = _tokenizedMask.GetTextSymbols(MaskFormat.IncludePromptOnly, 
                 true);  //show only valid & tested input
             string oldText = CompositeTextUtils.ConvertSymbolListToString(symbols).TrimEnd(' ');
             _tokenizedMask.UpdateMask(CompositeTextUtils.ConvertToSymbolList(Mask), true);

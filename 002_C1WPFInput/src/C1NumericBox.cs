@@ -562,7 +562,7 @@ namespace C1.WPF.Input
 				{
 					// Editing shows the edit format and otherwise Format; a read-only box never
 					// counts as editing.
-					var hasFocus = PlatformIndependent.C1GetLogicalFocusedElement(this) == _elementText && !IsReadOnly;
+					var hasFocus = this.C1GetLogicalFocusedElement() == _elementText && !IsReadOnly;
 					var hasDropSeparator = _retainDecimalSeparator && hasFocus;
 					#region** Get formatted value
 					var format = hasFocus ? _format : Format;
@@ -1083,7 +1083,7 @@ namespace C1.WPF.Input
 			_lastInputKey = Key.None; // - Bug 63173 Workaround to prevent text translation on TouchMouse under WPF
 			if (IsTextUpdateSuspended)
 				return;
-			if (!_textTranslationNoMatterFocus && PlatformIndependent.C1GetLogicalFocusedElement(this) != _elementText)
+			if (!_textTranslationNoMatterFocus && this.C1GetLogicalFocusedElement() != _elementText)
 				return;
 
 			var strVal = _elementText.Text;
