@@ -96,20 +96,19 @@ namespace WpfAppComboTest
                 // 한글인경우, 11172자
                 else if (ss[i] >= 44032)
                 {
-                    // The pattern stops at the first full syllable, letter or digit, so only
-                    // leading consonants are matched; prefix search applies unless a consonant
-                    // came first.
-                    return pat;
+                    // A full syllable, letter or digit stands for itself in the pattern; prefix
+                    // search applies unless a consonant occurs.
+                    pat += Regex.Escape(ss[i].ToString());
                 }
                 // 영문인경우(65-122)
                 else if (ss[i] >= 65 && ss[i] <= 122)
                 {
-                    return pat;
+                    pat += Regex.Escape(ss[i].ToString());
                 }
                 // 숫자인경우(48-57)
                 else if (ss[i] >= 48 && ss[i] <= 57)
                 {
-                    return pat;
+                    pat += Regex.Escape(ss[i].ToString());
                 }
             }
             return pat;

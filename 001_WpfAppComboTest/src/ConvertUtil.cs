@@ -148,8 +148,8 @@ namespace WpfAppComboTest
         {
             try
             {
-                // A null obj throws here before the string overload can treat null as false.
-                return ToBoolean(obj.ToString());
+                // A null obj reaches the string overload as null, which gives false.
+                return ToBoolean(obj?.ToString());
             }
             catch
             {
@@ -325,9 +325,9 @@ namespace WpfAppComboTest
 
                 if (obj == null) return decimal.Zero;
                 if (DBNull.Value.Equals(obj)) return decimal.Zero;
-                // Convert.ToInt32 rounds half to even instead of truncating, so "2.7" gives 2.7 -
-                // 3 = -0.3, while "2.3" gives 0.3.
-                decimal calc = ToDecimal(obj.ToString()) - ToInt32(obj.ToString());
+                // The remainder of a division by 1 keeps the sign: "2.7" gives 0.7 and "-2.7" gives
+                // -0.7.
+                decimal calc = ToDecimal(obj.ToString()) % 1;
                 return calc;
             }
             catch
@@ -529,12 +529,11 @@ namespace WpfAppComboTest
         {
             try
             {
-                // DBNull becomes a string, and the unboxing cast below then fails, so DBNull ends
-                // up as an empty TimeSpan through the catch.
+                // DBNull counts as 0 minutes.
                 if (DBNull.Value.Equals(obj)) obj = "0";
-                // The cast unboxes only a boxed int; a long, decimal or numeric string throws and
-                // yields TimeSpan.Zero.
-                return new TimeSpan(0, (int)obj, 0);
+                // Any number or numeric text converts, as ToInt32 does: 90m, 90L and "90" all give
+                // 90 minutes.
+                return new TimeSpan(0, ToInt32(obj), 0);
             }
             catch
             {
