@@ -253,9 +253,10 @@ namespace C1.WPF.Input
                 TextBoxKeyUp(this, e);
             }
 
-            // Only Escape leaves edit mode here; Enter keeps it. A handler that marks the event
-            // handled keeps edit mode, but the event is still marked handled.
-            if (done && e.Key != Key.Enter)
+            // Escape and Enter leave edit mode: Enter commits the text, Escape has reverted it. A
+            // handler that marks the event handled keeps edit mode, but the event is still marked
+            // handled.
+            if (done)
             {
                 if (!e.Handled)
                 {

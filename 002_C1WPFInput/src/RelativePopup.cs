@@ -27,7 +27,7 @@ namespace C1.WPF.Input
         /// <summary>
         /// This is never set here, so it stays false and only the first anchor pair is ever tried.
         /// </summary>
-        private bool CheckBorders { get; set; }
+        private bool CheckBorders { get; set; } = true;
 
         double _overlapHorizontal;
         double _overlapVertical;

@@ -180,7 +180,7 @@ namespace C1.WPF.Core
             }
             else if (ctrl)
             {
-                if (SelectedItems.Count > 0 || SelectedItems[0].Equals(index))
+                if (SelectedItems.Count > 0 && SelectedItems[0].Equals(index))
                 {
                     var removedItems = new C1OrderedSet(SelectedItems);
                     var addedItems = new C1OrderedSet();

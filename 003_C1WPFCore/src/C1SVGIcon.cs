@@ -200,7 +200,7 @@ namespace C1.WPF.Core
                     Stretch = Stretch.None,
                     RenderTransform = new TransformGroup
                     {
-                        Children = { new TranslateTransform(), new ScaleTransform() }
+                        Children = { new ScaleTransform(), new TranslateTransform() }
                     },
                     Opacity = opacity,
                     SnapsToDevicePixels = false

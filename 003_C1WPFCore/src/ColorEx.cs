@@ -129,7 +129,7 @@ namespace C1.WPF.Core
             }
             else if (fA < 1 && fPA < 1)
             {
-                double aChannel = fA * (1 - fA) * fPA;
+                double aChannel = fA + (1 - fA) * fPA;
                 double bChannel = (1 - fA) * fPA;
                 double r = fA * R + bChannel * PR;
                 double g = fA * G + bChannel * PG;

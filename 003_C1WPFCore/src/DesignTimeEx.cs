@@ -55,7 +55,7 @@ namespace C1.WPF.Core
 
         internal static string GetRandomString()
         {
-            return DESIGN_TIME_DATA[DESIGN_TIME_RANDOM.Next(0, DESIGN_TIME_DATA.Length - 1)];
+            return DESIGN_TIME_DATA[DESIGN_TIME_RANDOM.Next(0, DESIGN_TIME_DATA.Length)];
         }
     }
 }

@@ -204,9 +204,8 @@ namespace C1.WPF.Core
             }
             else
             {
-                // Unsupported parent types throw; the message reads elem.Parent, the logical
-                // parent.
-                throw new ArgumentException(string.Format("Cannot remove an element from a {0}", elem.Parent.GetType().Name));
+                // Unsupported parent types throw; the message names the visual parent.
+                throw new ArgumentException(string.Format("Cannot remove an element from a {0}", parent.GetType().Name));
             }
         }
 

@@ -23,7 +23,7 @@ namespace C1.WPF.Core
                 {
                     var oldBehavior = (ScrollViewerTouchBehavior)a.OldValue;
                     oldBehavior.OnDetaching();
-                    oldBehavior.ScrollViewer = d as ScrollViewer;
+                    oldBehavior.ScrollViewer = null;
                 }
 
                 if (a.NewValue != null)

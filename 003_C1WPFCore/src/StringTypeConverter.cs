@@ -57,7 +57,7 @@ namespace C1.WPF.Core
         {
             if (destinationType != typeof(string))
             {
-                return new ArgumentNullException("Only supports string ");
+                throw new ArgumentNullException("Only supports string ");
             }
 
             // Reached only when the destination is string.

@@ -1,11 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using C1.WPF.Core;
 using Xunit;
 
 namespace WpfAppComboTest.Tests
 {
-    public class CoreSelectionTests
+    public class CoreTests
     {
         private static string Ranges(C1RangeSelectionManager manager)
         {
@@ -26,6 +28,31 @@ namespace WpfAppComboTest.Tests
             Assert.Equal("5..5", Ranges(manager));
             Assert.Equal(5, manager.SelectedItem);
             Assert.Equal(new[] { "2..2/", "5..5/2..2" }, changes);
+        }
+
+        [Fact]
+        public void CtrlDeselectClearsOnlyTheSelectedIndex()
+        {
+            var manager = new C1RangeSelectionManager();
+            manager.HandleSelectionChange(3, false, ctrl: true);
+            Assert.Equal(0, manager.SelectedItems.Count);
+
+            manager.HandleSelectionChange(2, true);
+            manager.HandleSelectionChange(5, false, ctrl: true);
+            Assert.Equal("2..2", Ranges(manager));
+
+            manager.HandleSelectionChange(2, false, ctrl: true);
+            Assert.Equal(0, manager.SelectedItems.Count);
+            Assert.Null(manager.SelectedItem);
+        }
+
+        [Fact]
+        public void StringConvertersConvertOnlyToString()
+        {
+            var converter = new StringToObjectConverter(true);
+
+            Assert.Equal("5", converter.ConvertTo(null, CultureInfo.InvariantCulture, 5, typeof(string)));
+            Assert.ThrowsAny<ArgumentException>(() => converter.ConvertTo(null, CultureInfo.InvariantCulture, 5, typeof(int)));
         }
 
         [Fact]
