@@ -114,12 +114,12 @@ namespace C1.WPF.Core
             Listen(listen, UIElement.LostTouchCaptureEvent, OnLostCapture);
         }
 
-        private void Listen(bool listen, RoutedEvent routedEvent, Action<object, RoutedEventArgs> handler)
+        private void Listen(bool listen, RoutedEvent routedEvent, RoutedEventHandler handler)
         {
             if (listen)
-                _element.AddHandler(routedEvent, new RoutedEventHandler(handler), _handledEventsToo);
+                _element.AddHandler(routedEvent, handler, _handledEventsToo);
             else
-                _element.RemoveHandler(routedEvent, new RoutedEventHandler(handler));
+                _element.RemoveHandler(routedEvent, handler);
         }
 
         private void OnPressed(object sender, RoutedEventArgs e)
