@@ -55,15 +55,21 @@ namespace GrapeCity.Common.Resources
         public static string GetDialogBodyText(Product product, bool runtime, ActivationState state, int daysLeft, out LicenseDialogWebLinkTarget webLinkTarget)
         {
             webLinkTarget = state == ActivationState.InvalidLicense ? LicenseDialogWebLinkTarget.GotoWebActivation : LicenseDialogWebLinkTarget.GotoWebShop;
-            if (runtime)
+            switch (state)
             {
-                return state == ActivationState.InvalidLicense
-                    ? "The application was built with a license that cannot be verified. Rebuild it on a machine with an activated license."
-                    : "The application was built without a license for the component. Rebuild it on a machine with an activated license.";
+                case ActivationState.UnlicensedVersion:
+                    return runtime
+                        ? "The application was built without a license for the component. Rebuild it on a machine with an activated license."
+                        : "Activate a license to use the component without this message.";
+                case ActivationState.InvalidLicense:
+                    return runtime
+                        ? "The application was built with a license that cannot be verified. Rebuild it on a machine with an activated license."
+                        : "The license on this machine cannot be verified. Activate the license again.";
+                case ActivationState.ExpiredLicense:
+                    return "Renew the license to go on using the component.";
+                default:
+                    return "Buy a license to go on using the component.";
             }
-            return state == ActivationState.InvalidLicense
-                ? "The license on this machine cannot be verified. Activate the license again."
-                : "Activate a license to use the component without this message.";
         }
 
         public static string GetDialogActivateLinkText()
