@@ -529,10 +529,8 @@ namespace WpfAppComboTest
         {
             try
             {
-                // DBNull counts as 0 minutes.
-                if (DBNull.Value.Equals(obj)) obj = "0";
                 // Any number or numeric text converts, as ToInt32 does: 90m, 90L and "90" all give
-                // 90 minutes.
+                // 90 minutes, and DBNull gives 0.
                 return new TimeSpan(0, ToInt32(obj), 0);
             }
             catch

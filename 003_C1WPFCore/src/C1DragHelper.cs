@@ -256,8 +256,7 @@ namespace C1.WPF.Core
             }
             if (!_inertial)
             {
-                if (!_pendingDelta)
-                    StopRendering();
+                StopRendering();
                 return;
             }
 
