@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Threading;
 using GrapeCity.Common;
 using GrapeCity.Common.Resources;
 
@@ -15,10 +16,11 @@ namespace C1.Util.Licensing
         private static readonly HashSet<Type> _notifiedProducts = new HashSet<Type>();
 
         /// <summary>
-        /// Reads the runtime licence of the product that type belongs to and shows its licence
-        /// dialog, the first time in a run that a control of that product is made. No state of a
-        /// licence read here counts as licensed (see LicenseData.State), so the dialog always
-        /// shows once; the control goes on when it is closed.
+        /// Reads the runtime licence of the product that type belongs to and, the first time in a
+        /// run that a control of that product is made, posts its licence dialog to the current
+        /// dispatcher, so that it opens when the dispatcher next runs and never inside a layout
+        /// pass. No state of a licence read here counts as licensed (see LicenseData.State), so
+        /// the dialog always shows once; the program goes on when it is closed.
         /// </summary>
         internal static void Validate(Type type, object instance)
         {
@@ -37,7 +39,8 @@ namespace C1.Util.Licensing
                 if (!_notifiedProducts.Add(typeof(T)))
                     return;
             }
-            new LicenseProvider<T>(type.Assembly).ShowLicenseDialog(license, instance);
+            var provider = new LicenseProvider<T>(type.Assembly);
+            Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => provider.ShowLicenseDialog(license, instance)));
         }
     }
 
