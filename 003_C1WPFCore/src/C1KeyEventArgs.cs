@@ -20,10 +20,22 @@ namespace C1.WPF.Core
         {
             Args = args;
             Key = args.Key;
-            PlatformKeyCode = KeyInterop.VirtualKeyFromKey(args.Key);
         }
 
-        public Key Key { get; set; }
+        private Key _key;
+
+        /// <summary>
+        /// The key; setting it also sets PlatformKeyCode to the key's virtual-key code.
+        /// </summary>
+        public Key Key
+        {
+            get { return _key; }
+            set
+            {
+                _key = value;
+                PlatformKeyCode = KeyInterop.VirtualKeyFromKey(value);
+            }
+        }
 
         /// <summary>
         /// The virtual-key code of the key, below 256.

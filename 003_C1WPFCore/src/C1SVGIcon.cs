@@ -383,12 +383,13 @@ namespace C1.WPF.Core
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
             // Uniform fit, centred: a 48x24 slot and a 0,0,24,24 viewBox give scale 1, offsetX 12
-            // and offsetY 0, then the viewBox origin is subtracted.
+            // and offsetY 0, then the viewBox origin is subtracted in scaled units, since the
+            // shapes scale first and translate after.
             var scale = Math.Min(arrangeBounds.Width / ViewBox.Width, arrangeBounds.Height / ViewBox.Height);
             var offsetX = (arrangeBounds.Width - ViewBox.Width * scale) / 2;
             var offsetY = (arrangeBounds.Height - ViewBox.Height * scale) / 2;
-            offsetX -= ViewBox.Left;
-            offsetY -= ViewBox.Top;
+            offsetX -= ViewBox.Left * scale;
+            offsetY -= ViewBox.Top * scale;
             foreach (Shape child in _elements)
             {
                 // Each shape is arranged unscaled up to the viewBox's far corner; scale and offset

@@ -54,12 +54,14 @@ namespace C1.WPF.Core
             {
                 if (e.Manipulators.Count() < 2)
                     return;
-                // The zoom is measured from the moment the second finger joined.
+                // The zoom is measured from the moment the second finger joined; that event only
+                // starts it, with no delta.
                 _startScale = uniformScale;
                 _startTranslation = translation;
                 Start(e, C1PointerDeviceType.Touch);
             }
-            Delta(e, uniformScale / _startScale, new Point(translation.X - _startTranslation.X, translation.Y - _startTranslation.Y));
+            else
+                Delta(e, uniformScale / _startScale, new Point(translation.X - _startTranslation.X, translation.Y - _startTranslation.Y));
             e.Handled = true;
         }
 

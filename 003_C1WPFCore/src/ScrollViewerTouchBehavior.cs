@@ -134,12 +134,14 @@ namespace C1.WPF.Core
 
         private void OnAttached()
         {
-            // If there is no content yet, attaching is retried once the viewer has loaded.
+            // If there is no content yet, attaching is retried once the viewer has loaded, unless
+            // the behavior has been detached from that viewer by then.
             if (ScrollViewer.Content == null)
             {
                 ScrollViewer.Loaded += (s, e) =>
                 {
-                    OnAttached();
+                    if (s == ScrollViewer)
+                        OnAttached();
                 };
                 return;
             }
