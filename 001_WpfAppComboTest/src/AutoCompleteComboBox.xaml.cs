@@ -26,6 +26,8 @@ namespace WpfAppComboTest
         {
      string      strfilePath = "DataTable.txt";
             string[] allLines = System.IO.File.ReadAllLines(strfilePath);
+            // Loaded fires again after each unload, so the list is built afresh.
+            lstList_Stock = new List<ComboBoxStockInfo>();
             if (allLines.Length != 0)
             {
                 for (int idx = 0; idx < allLines.Length; idx++)
@@ -121,7 +123,7 @@ namespace WpfAppComboTest
 
         private void _cmbCustomers_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string strTxt = e.OriginalSource.ToString();
+            string strTxt = ((TextBox)e.OriginalSource).Text;
             string strPattern = word_to_pattern(strTxt.ToUpper());
             List<ComboBoxStockInfo> liinsuSteelBasis = new List<ComboBoxStockInfo>();
             if (bStartWith)

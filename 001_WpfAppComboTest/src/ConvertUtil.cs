@@ -547,16 +547,13 @@ namespace WpfAppComboTest
         {
             try
             {
-                // Zero parts are dropped, so 1h 0m 5s gives "1:5" and 0m 30s gives "30"; the
-                // result does not keep positions fixed.
+                // Hours, minutes and seconds keep their places, zero or not, so 1h 0m 5s gives
+                // "1:0:5" and 30s gives "0:0:30"; days lead only when there are any.
                 string str = string.Format("{0}{1}{2}{3}",
                     (span.Days > 0) ? string.Format("{0:0}:", span.Days) : string.Empty,
-                    (span.Hours > 0) ? string.Format("{0:0}:", span.Hours) : string.Empty,
-                    (span.Minutes > 0) ? string.Format("{0:0}:", span.Minutes) : string.Empty,
-                    (span.Seconds > 0) ? string.Format("{0:0}", span.Seconds) : string.Empty);
-                // A trailing colon remains when the last non-zero part is not seconds, e.g. 2h
-                // gives "2:" which becomes "2".
-                if (str.EndsWith(":")) str = str.Substring(0, str.Length - 1);
+                    string.Format("{0:0}:", span.Hours),
+                    string.Format("{0:0}:", span.Minutes),
+                    string.Format("{0:0}", span.Seconds));
                 return str;
             }
             catch
@@ -573,8 +570,8 @@ namespace WpfAppComboTest
         {
             try
             {
-                // Parsing the shortened text can change the value: 1h 0m 5s gives "1:5", which
-                // parses as 1 hour 5 minutes.
+                // The text keeps every part in its place, so parsing it gives the span back to the
+                // second: 1h 0m 5s gives "1:0:5".
                 return TimeSpan.Parse(ToTimeSpanString(span));
             }
             catch
@@ -609,8 +606,9 @@ namespace WpfAppComboTest
         {
             try
             {
-                // Convert.ToDateTime returns DateTime.MinValue for null rather than throwing, so
-                // only bad input reaches null.
+                // Convert.ToDateTime would give DateTime.MinValue for null, so null is returned
+                // first; bad input reaches null too.
+                if (obj == null) return null;
                 return Convert.ToDateTime(obj);
             }
             catch
@@ -629,6 +627,7 @@ namespace WpfAppComboTest
         {
             try
             {
+                if (obj == null) return defaultdate;
                 return Convert.ToDateTime(obj);
             }
             catch
@@ -846,10 +845,9 @@ namespace WpfAppComboTest
                 Array.ForEach(charArray,
                                 c =>
                                 {
-                                    // Keeps only digits and dots, so "-1,234.5원" gives 1234.5 with
-                                    // the sign dropped; text with two dots fails to parse and
-                                    // gives 0.
-                                    System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"^[0-9.]");
+                                    // Keeps only digits, dots and minus signs, so "-1,234.5원" gives
+                                    // -1234.5; text with two dots fails to parse and gives 0.
+                                    System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"^[0-9.-]");
                                     bool IsMatch = regex.IsMatch(c.ToString());
                                     if (IsMatch)
                                         rtnString += c.ToString();

@@ -129,6 +129,11 @@ namespace C1.WPF.Input
                 TextBoxAutoCompleteEventArgs e = new TextBoxAutoCompleteEventArgs(text);
                 OnAutoComplete(e);
                 await e.WaitDeferralsAsync();
+                // The user may have typed on while the handler's deferrals ran.
+                if (text != this.Text)
+                {
+                    return;
+                }
 
                 try
                 {
@@ -199,6 +204,7 @@ namespace C1.WPF.Input
             if(_afterAutoComplete)
             {
                 SelectionStart = Text.Length;
+                base.OnTextChanged(e);
                 return;
             }
             string currentText = Text;

@@ -403,7 +403,8 @@ namespace C1.WPF.Input
 		private void InitializeUI()
 		{
 			UpdateContentPresenter();
-			_elementContentPresenter.SetBinding(ContentPresenter.ContentTemplateSelectorProperty,
+			// The ContentPresenter part is optional, so a template may leave it out.
+			_elementContentPresenter?.SetBinding(ContentPresenter.ContentTemplateSelectorProperty,
 				new Binding().From(this,
 					x => x.ContentTemplateSelector));
 		}

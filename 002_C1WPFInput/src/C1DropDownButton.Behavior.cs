@@ -101,7 +101,8 @@ namespace C1.WPF.Input
 			
 			// attach handlers to UI elements:
 			_elementDropDownButton.IsThreeState = false;
-			_elementDropDownButton.IsChecked = false;
+			// Follows the popup, which UpdateIsDropDownOpen above may already have opened.
+			_elementDropDownButton.IsChecked = _elementDropDownPopup.IsOpen;
 			_elementDropDownButton.Checked += new RoutedEventHandler(arrow_Checked);
 			
 			_elementDropDownButton.Unchecked += new RoutedEventHandler(arrow_Unchecked);

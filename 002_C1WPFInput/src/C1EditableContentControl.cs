@@ -395,6 +395,8 @@ namespace C1.WPF.Input
                 // EditCompleted or EditCanceled through OnIsInEditModeChanged.
                 IsInEditMode = false;
             }
+            // The cursor follows IsEditable outside edit mode too.
+            UpdateVisualState();
         }
 
         #endregion

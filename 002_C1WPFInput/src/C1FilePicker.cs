@@ -313,6 +313,10 @@ namespace C1.WPF.Input
             // unchanged.
             if (_fileDialog.ShowDialog().Value)
             {
+                // Set before the properties, so the HasSelectedFiles notices that their change
+                // handlers raise report true. A SecurityException below still leaves the dialog
+                // choice counted as a selection, for the handlers of SelectedFilesChanged too.
+                _hasSelectedFiles = true;
                 try
                 {
                     // Only the property that matches the current Multiselect mode is assigned; the
@@ -333,9 +337,6 @@ namespace C1.WPF.Input
                     UpdateText();
                 }
 
-                // Reached even after a SecurityException, so the dialog choice still counts as a
-                // selection and handlers of SelectedFilesChanged see the flag as true.
-                _hasSelectedFiles = true;
                 OnSelectedFilesChanged(new EventArgs());
             }
         }

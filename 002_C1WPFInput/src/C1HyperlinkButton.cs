@@ -147,8 +147,10 @@ namespace C1.WPF.Input
                             "<Style xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" " +
                                    "xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\" " +
                                    "TargetType=\"Hyperlink\" BasedOn=\"{StaticResource {x:Type Hyperlink}}\"> " +
-                            "<Setter Property=\"Foreground\" Value=\"" + Foreground.ToString() + "\"/>" +
                             "</Style>");
+                        // The brush object is set, since only a solid color brush has a markup
+                        // form; a copy, since the style freezes its setter values.
+                        s.Setters.Add(new Setter(Documents.TextElement.ForegroundProperty, Foreground.CloneCurrentValue()));
                         _elementHyperlink.Style = s;
                     }
                 }

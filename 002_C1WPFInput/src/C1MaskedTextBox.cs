@@ -332,7 +332,7 @@ namespace C1.WPF.Input
                         // A cursor position of zero from the mask is ignored when the caret is
                         // already at the start, and a negative position means the mask gave none,
                         // so the caret stays where the text box put it.
-                        if (selOffset != 0 && cursorPosition >= 0)
+                        if ((selOffset != 0 || cursorPosition != 0) && cursorPosition >= 0)
                         {
                             SelectionStart = cursorPosition;
                         }

@@ -120,23 +120,30 @@ namespace C1.WPF.Input
 			UpdateSelection();
 			_elementText.SelectionChanged += ElementText_SelectionChanged;
 
-			_elementDecrease.SetBinding(StyleProperty, this, "DecreaseButtonStyle", BindingMode.Default, null, true);
-			_elementDecrease.SetBinding(BackgroundProperty, this, "Background", BindingMode.Default, null, false);
-			_elementDecrease.SetBinding(ForegroundProperty, this, "Foreground", BindingMode.Default, null, false);
-			_elementDecrease.SetBinding(BorderBrushProperty, this, "BorderBrush", BindingMode.Default, null, false);
-			_elementDecrease.SetBinding(C1RepeatButton.MouseOverBrushProperty, this, "MouseOverBrush", BindingMode.Default, null, false);
-			_elementDecrease.SetBinding(C1RepeatButton.PressedBrushProperty, this, "PressedBrush", BindingMode.Default, null, false);
+			// The Increase and Decrease parts are optional, so a template may leave them out.
+			if (_elementDecrease != null)
+			{
+				_elementDecrease.SetBinding(StyleProperty, this, "DecreaseButtonStyle", BindingMode.Default, null, true);
+				_elementDecrease.SetBinding(BackgroundProperty, this, "Background", BindingMode.Default, null, false);
+				_elementDecrease.SetBinding(ForegroundProperty, this, "Foreground", BindingMode.Default, null, false);
+				_elementDecrease.SetBinding(BorderBrushProperty, this, "BorderBrush", BindingMode.Default, null, false);
+				_elementDecrease.SetBinding(C1RepeatButton.MouseOverBrushProperty, this, "MouseOverBrush", BindingMode.Default, null, false);
+				_elementDecrease.SetBinding(C1RepeatButton.PressedBrushProperty, this, "PressedBrush", BindingMode.Default, null, false);
 
-			_elementDecrease.Click += ElementDecrease_Click;
+				_elementDecrease.Click += ElementDecrease_Click;
+			}
 
-			_elementIncrease.SetBinding(StyleProperty, this, "IncreaseButtonStyle", BindingMode.Default, null, true);
-			_elementIncrease.SetBinding(BackgroundProperty, this, "Background", BindingMode.Default, null, false);
-			_elementIncrease.SetBinding(ForegroundProperty, this, "Foreground", BindingMode.Default, null, false);
-			_elementIncrease.SetBinding(BorderBrushProperty, this, "BorderBrush", BindingMode.Default, null, false);
-			_elementIncrease.SetBinding(C1RepeatButton.MouseOverBrushProperty, this, "MouseOverBrush", BindingMode.Default, null, false);
-			_elementIncrease.SetBinding(C1RepeatButton.PressedBrushProperty, this, "PressedBrush", BindingMode.Default, null, false);
+			if (_elementIncrease != null)
+			{
+				_elementIncrease.SetBinding(StyleProperty, this, "IncreaseButtonStyle", BindingMode.Default, null, true);
+				_elementIncrease.SetBinding(BackgroundProperty, this, "Background", BindingMode.Default, null, false);
+				_elementIncrease.SetBinding(ForegroundProperty, this, "Foreground", BindingMode.Default, null, false);
+				_elementIncrease.SetBinding(BorderBrushProperty, this, "BorderBrush", BindingMode.Default, null, false);
+				_elementIncrease.SetBinding(C1RepeatButton.MouseOverBrushProperty, this, "MouseOverBrush", BindingMode.Default, null, false);
+				_elementIncrease.SetBinding(C1RepeatButton.PressedBrushProperty, this, "PressedBrush", BindingMode.Default, null, false);
 
-			_elementIncrease.Click += ElementIncrease_Click;
+				_elementIncrease.Click += ElementIncrease_Click;
+			}
 			HandleIsReadOnlyProperty();
 		}
 
@@ -293,7 +300,8 @@ namespace C1.WPF.Input
 			{
 				Select(keyChar.Length, 0);
 			}
-
+			// Only the focus that follows BeginEdit takes the typed character.
+			this.GotFocus -= NumericColumn_GotFocus;
 		}
 
 		#region ** Culture property

@@ -198,7 +198,7 @@ namespace C1.WPF.Input
         {
             switch (e.Key)
             {
-                case Key.Enter:
+                case Key.Enter when IsInEditMode:
                     TagEditFinishing(true);
                     e.Handled = true;
                     break;
@@ -212,7 +212,9 @@ namespace C1.WPF.Input
 
         private void OnLostFocus(object sender, RoutedEventArgs e)
         {
-            TagEditFinishing(false);
+            // Only an edit in progress is finished.
+            if (IsInEditMode)
+                TagEditFinishing(false);
         }
         #endregion ** event handlers
 

@@ -585,7 +585,11 @@ namespace C1.WPF.Input
                 // shifted.
                 RemoveTagAtInternal(index);
                 InsertTextInternal(index, text, tag);
-                _elementEditor.Select(_elementEditor.Text.Length, 0);
+                // The editor exists only once the template is applied, as in the other overload.
+                if (_isLoaded)
+                {
+                    _elementEditor.Select(_elementEditor.Text.Length, 0);
+                }
             }
         }
 
@@ -779,7 +783,9 @@ namespace C1.WPF.Input
             // every entry and no entry is being edited.
             if (inputTagSelectedCount > Tags.Count && _editorPosition == -1 && string.IsNullOrEmpty(_tempEditorText))
             {
-                if (!ContainsTag(addedTextArr[0]))
+                // An entry that repeats an existing tag leaves only the trailing empty entry new,
+                // and nothing is inserted for it.
+                if (textTagSelectedCount != 0 && !ContainsTag(addedTextArr[0]))
                 {
                     // The flag is saved and restored rather than cleared, because a caller may
                     // already hold it.

@@ -230,11 +230,11 @@ namespace C1.WPF.Input
             {
                 case Key.Escape:
                 case Key.Enter:
-                    // Escape always reverts. Enter reverts only when validation fails. When the
-                    // text box is empty, the revert is skipped.
+                    // Escape always reverts. Enter reverts only when validation fails and the text
+                    // box is not empty.
                     if (!OnIsValidInput(_elementEditControl.Text) || e.Key == Key.Escape)
                     {
-                        if (!string.IsNullOrEmpty(_elementEditControl.Text))
+                        if (e.Key == Key.Escape || !string.IsNullOrEmpty(_elementEditControl.Text))
                         {
                             OnEditCanceled();
                         }

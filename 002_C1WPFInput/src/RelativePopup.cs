@@ -25,7 +25,8 @@ namespace C1.WPF.Input
         Func<Point> _getReferencePosition;
 
         /// <summary>
-        /// This is never set here, so it stays false and only the first anchor pair is ever tried.
+        /// On by default, so an anchor pair that puts the popup outside the window gives way to the
+        /// next one.
         /// </summary>
         private bool CheckBorders { get; set; } = true;
 
@@ -209,6 +210,8 @@ namespace C1.WPF.Input
                 while (outOfBorders && i < anchors.Count);
 
                 var reference = _getReferencePosition();
+                // The root-space points before any mirroring, for the mapping below.
+                Point rootLoc = loc, rootReference = reference;
 
                 // In right-to-left flow the popup's x axis is mirrored, so x values are negated
                 // before the offsets are computed.
@@ -225,12 +228,12 @@ namespace C1.WPF.Input
                 _popup.VerticalOffset = loc.Y - reference.Y;
 
                 // When the element is transformed, the root-space result is mapped back into the
-                // element's space and overrides the offsets set just above. A non-invertible
-                // transform keeps the root-space offsets.
+                // element's space and overrides the offsets set just above; it is mirrored after
+                // the mapping, not before. A non-invertible transform keeps the root-space offsets.
                 if (_relativeTo.C1TransformToVisual(_relativeTo.C1GetRootVisual()) is Transform relToRootTransform &&
                     relToRootTransform.Inverse != null &&
-                    relToRootTransform.Inverse.TryTransform(loc, out Point loc2) &&
-                    relToRootTransform.Inverse.TryTransform(reference, out Point ref2))
+                    relToRootTransform.Inverse.TryTransform(rootLoc, out Point loc2) &&
+                    relToRootTransform.Inverse.TryTransform(rootReference, out Point ref2))
                 {
                     if (effectiveFlowDirection == FlowDirection.RightToLeft)
                     {

@@ -375,7 +375,8 @@ namespace C1.WPF.Input
                                     --dropCount;
                                 }
                             }
-                            cancelChange = !ShiftSymbols(tokenIdx, -dropCount);
+                            // A right shift that already failed keeps the change cancelled.
+                            cancelChange |= !ShiftSymbols(tokenIdx, -dropCount);
                         }
                     }
                 }

@@ -49,7 +49,7 @@ namespace WpfAppComboTest.Tests
             Assert.Equal(0, _convert.ToByte(300));
             Assert.Equal(-150m, _convert.ToDecimalNegative("150"));
             Assert.True(_convert.IsNumeric("1,234"));
-            Assert.Equal(1234.5m, _convert.GetNumeric("-1,234.5원"));
+            Assert.Equal(-1234.5m, _convert.GetNumeric("-1,234.5원"));
 
             Assert.Equal(0.7m, _convert.GetOnlyDecimal("2.7"));
             Assert.Equal(0.3m, _convert.GetOnlyDecimal(2.3m));
@@ -79,13 +79,17 @@ namespace WpfAppComboTest.Tests
             Assert.Equal(new DateTime(2020, 1, 29), _convert.FromBillDateToDateTimeQ("20200129"));
             Assert.Null(_convert.FromBillDateToDateTimeQ("202001"));
             Assert.Null(_convert.ToDateTimeQ("x"));
+            Assert.Null(_convert.ToDateTimeQ(null));
+            Assert.Equal(new DateTime(2001, 2, 3), _convert.ToDateTimeQ(null, new DateTime(2001, 2, 3)));
 
             Assert.Equal(TimeSpan.FromMinutes(90), _convert.ToTimeSpan((object)90));
             Assert.Equal(TimeSpan.FromMinutes(90), _convert.ToTimeSpan((object)90m));
             Assert.Equal(TimeSpan.FromMinutes(90), _convert.ToTimeSpan((object)90L));
             Assert.Equal(TimeSpan.FromMinutes(90), _convert.ToTimeSpan((object)"90"));
             Assert.Equal(TimeSpan.Zero, _convert.ToTimeSpan((object)DBNull.Value));
-            Assert.Equal("1:5", _convert.ToTimeSpanString(new TimeSpan(1, 0, 5)));
+            Assert.Equal("1:0:5", _convert.ToTimeSpanString(new TimeSpan(1, 0, 5)));
+            Assert.Equal(new TimeSpan(1, 0, 5), _convert.ToTimeSpan(new TimeSpan(1, 0, 5)));
+            Assert.Equal(TimeSpan.FromSeconds(30), _convert.ToTimeSpan(TimeSpan.FromSeconds(30)));
             Assert.Equal(2, _convert.ToIntFromTimeSpan(TimeSpan.FromSeconds(150)));
         }
 

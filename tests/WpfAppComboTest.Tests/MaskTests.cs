@@ -58,6 +58,13 @@ namespace WpfAppComboTest.Tests
 
             Assert.False(Type(mask, 1, "x"));
             Assert.Equal("4_", Text(mask));
+
+            var full = Mask("000");
+            Assert.True(Type(full, 0, "123"));
+            // An insert that finds no blank prompt to shift into is rolled back, even with a
+            // deleted range left over.
+            Assert.False(full.ProcessTextChange(0, null, CompositeTextUtils.ConvertToSymbolList("4"), 2, false, out _));
+            Assert.Equal("123", Text(full));
         }
 
         [Fact]
