@@ -123,8 +123,9 @@ namespace C1.WPF.Core
                 {
                     _frame.OpacityMask = new ImageBrush(Source) { Stretch = Stretch.Uniform };
                     // A binding, so later Foreground changes recolor the icon without another
-                    // UpdateBitmap call.
-                    _frame.SetBinding(Shape.FillProperty, this, "Foreground", bindsTwoWayByDefault: true);
+                    // UpdateBitmap call. It is one-way, so the image fill set when switching back
+                    // is not written into Foreground.
+                    _frame.SetBinding(Shape.FillProperty, this, "Foreground", System.Windows.Data.BindingMode.OneWay);
                 }
                 else
                 {

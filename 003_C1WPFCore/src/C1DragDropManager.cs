@@ -403,7 +403,8 @@ namespace C1.WPF.Core
     private void OnSourceDragDelta(object sender, C1DragDeltaEventArgs e)
     {
       DragSourceInfo info;
-      if (_sources.TryGetValue(sender as UIElement, out info))
+      // The drag starts only while the modifier keys the source was registered with are held.
+      if (_sources.TryGetValue(sender as UIElement, out info) && (Keyboard.Modifiers & info.Keys) == info.Keys)
       {
         // The threshold is a Manhattan distance: a move of 5 right and 4 down sums to 9 and starts
         // a drag with the default of 8, while 4 and 4 sums to 8 and does not.
@@ -823,8 +824,9 @@ namespace C1.WPF.Core
         _adorner = null;
       }
 
-      // clear markers
+      // clear markers, and the scroller a handler picked for this drag
       _source = _target = null;
+      _userScroller = null;
       _lastMouseEvent = null;
       _canvas.Cursor = null;
 

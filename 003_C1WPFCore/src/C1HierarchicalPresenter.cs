@@ -218,12 +218,13 @@ namespace C1.WPF.Core
         internal void ForEach(Action<C1HierarchicalPresenter, object> action, object tag, C1HierarchicalPresenter startPresenter)
         {
             // Visits depth-first in pre-order; the action runs on a child before its subtree, and
-            // a null container is passed to the action too.
+            // a null container is passed to the action too, but has no subtree to visit.
             foreach (var item in startPresenter.Items)
             {
                 var childPresenter = startPresenter.GetContainer(item);
                 action(childPresenter, tag);
-                ForEach(action, tag, childPresenter);
+                if (childPresenter != null)
+                    ForEach(action, tag, childPresenter);
             }
         }
 
@@ -239,8 +240,9 @@ namespace C1.WPF.Core
                 {
                     result = childPresenter;
                 }
-                else
+                else if (childPresenter != null)
                 {
+                    // An item with no generated container yet has no subtree to search.
                     result = First(criteria, tag, childPresenter);
                 }
 
@@ -636,7 +638,8 @@ namespace C1.WPF.Core
                 {
                     matchingItems.Add(childPresenter);
                 }
-                All(matchingItems, criteria, tag, childPresenter);
+                if (childPresenter != null)
+                    All(matchingItems, criteria, tag, childPresenter);
             }
         }
 
@@ -659,7 +662,8 @@ namespace C1.WPF.Core
                 foreach (var item in current.Items)
                 {
                     var childPresenter = current.GetContainer(item);
-                    result = InitializeBranch(root, current, target, childPresenter);
+                    // An item with no generated container yet has no branch to initialize.
+                    result = childPresenter != null && InitializeBranch(root, current, target, childPresenter);
                     // Stops at the first branch that contains the target, so sibling branches keep
                     // their current links.
                     if (result) break;
@@ -706,11 +710,11 @@ namespace C1.WPF.Core
                 for (int i = 0; i < presenter.Items.Count; i++)
                 {
                     var container = presenter.GetContainer(presenter.Items[i]);
-                    // A container not of type T is added as null, because the as cast yields null,
-                    // yet it is still walked into.
+                    // Only containers of type T are added, yet any container is walked into.
                     if (container != null)
                     {
-                        list.Add(container as T);
+                        if (container is T typedContainer)
+                            list.Add(typedContainer);
                         ToList(list, container);
                     }
                 }

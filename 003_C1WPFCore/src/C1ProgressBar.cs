@@ -49,18 +49,24 @@ namespace C1.WPF.Core
 		private void UpdateIndeterminateStoryboard()
 		{
 			// The storyboard is null until the template has been applied. Before that, setting
-			// IsIndeterminate starts nothing. This only ever begins the animation and never stops
-			// it.
+			// IsIndeterminate starts nothing. Leaving indeterminate mode stops the animation.
 			if ((_indeterminateStoryboard != null) && IsIndeterminate)
 			{
 				// Begins the storyboard with this control as the containing object, which resolves
-				// the explicit Storyboard.SetTarget elements.
-				_indeterminateStoryboard.Begin(this);
+				// the explicit Storyboard.SetTarget elements. It is controllable, so it can be
+				// stopped.
+				_indeterminateStoryboard.Begin(this, true);
+			}
+			else if (_indeterminateStoryboard != null)
+			{
+				_indeterminateStoryboard.Stop(this);
 			}
 		}
 
 		private void CreateIndeterminateStoryboard()
 		{
+			// A storyboard being replaced is stopped first, or its clocks would run on unseen.
+			_indeterminateStoryboard?.Stop(this);
 			// Runs forever. One cycle lasts as long as its longest child, the 3.917 s container
 			// slide. So every dot and bar starts over together each cycle.
 			_indeterminateStoryboard = new Storyboard

@@ -126,6 +126,8 @@ namespace C1.WPF.Core
             {
                 if(source != null)
                 {
+                    // The shapes, classes and gradients of an earlier load go first.
+                    UpdateSVG(null);
                     using (var stream = GetResourceStream(source))
                     {
                         // Only a root in the SVG namespace is found; without it svg is null, and
@@ -169,9 +171,11 @@ namespace C1.WPF.Core
                 // throws to the caller.
                 InvalidateVisual();
             }
-            catch
+            catch (Exception ex)
             {
-
+                // A failed load leaves no icon rather than shapes that are not visual children.
+                System.Diagnostics.Debug.WriteLine(ex);
+                UpdateSVG(null);
             }
         }
 
@@ -299,20 +303,21 @@ namespace C1.WPF.Core
             {
                 var brush = new LinearGradientBrush();
                 var id = element.Attribute("id").Value;
-                var stX = element.Attribute("x1").Value;
-                var stY = element.Attribute("y1").Value;
-                var etX = element.Attribute("x2").Value;
-                var etY = element.Attribute("y2").Value;
-                brush.StartPoint = new Point(double.Parse(stX), double.Parse(stY));
-                brush.EndPoint = new Point(double.Parse(etX), double.Parse(etY));
+                // Missing coordinates take the SVG defaults, from the left edge to the right one.
+                var stX = element.Attribute("x1")?.Value ?? "0%";
+                var stY = element.Attribute("y1")?.Value ?? "0%";
+                var etX = element.Attribute("x2")?.Value ?? "100%";
+                var etY = element.Attribute("y2")?.Value ?? "0%";
+                brush.StartPoint = new Point(ParseGradientValue(stX), ParseGradientValue(stY));
+                brush.EndPoint = new Point(ParseGradientValue(etX), ParseGradientValue(etY));
 
                 foreach (var stop in element.Elements(XName.Get("stop", SVG_NAMESPACE)))
                 {
-                    var offset = double.Parse(stop.Attribute("offset").Value);
-                    var styleVal = stop.Attribute("style").Value;
+                    var offset = ParseGradientValue(stop.Attribute("offset")?.Value ?? "0");
+                    var styleVal = stop.Attribute("style")?.Value ?? string.Empty;
                     foreach(var style in styleVal.Split(";", StringSplitOptions.RemoveEmptyEntries))
                     {
-                        var val = styleVal.Split(":", StringSplitOptions.RemoveEmptyEntries);
+                        var val = style.Split(":", StringSplitOptions.RemoveEmptyEntries);
                         if(val.Length == 2)
                         {
                             if(val[0].ToLower() == "stop-color")
@@ -356,6 +361,15 @@ namespace C1.WPF.Core
         Geometry ParsePathGeometry(string data)
         {
             return Geometry.Parse(data);
+        }
+
+        /// <summary>
+        /// A percentage is a fraction of the shape's bounds, as the brush's default mapping takes
+        /// it: "50%" gives 0.5.
+        /// </summary>
+        double ParseGradientValue(string text)
+        {
+            return text.EndsWith("%") ? double.Parse(text.TrimEnd('%')) / 100 : double.Parse(text);
         }
         #endregion
 

@@ -260,14 +260,13 @@ namespace C1.WPF.Core
 						lineSize = sz;
 						if (sz.U > panelSize.U) // Element is wider then the constraint - give it a separate line				
 						{
-							// The oversized child is arranged alone; the pre-increment moves
-							// counter past it, and the loop's increment then moves it to the next
-							// child.
-							ArrangeLine(accumulatedV, sz.V, counter, ++counter, useItemU, itemU);
+							// The oversized child is arranged alone, and the next line starts
+							// after it; counter itself moves only with the loop.
+							ArrangeLine(accumulatedV, sz.V, counter, counter + 1, useItemU, itemU);
 							accumulatedV += sz.V;
 							lineSize = new UVSize(this.Orientation);
 						}
-						firstInLine = counter;
+						firstInLine = sz.U > panelSize.U ? counter + 1 : counter;
 					}
 
 					// put item to current line

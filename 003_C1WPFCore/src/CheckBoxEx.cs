@@ -9,10 +9,10 @@ namespace C1.WPF.Core
     internal static class CheckBoxEx
     {
         /// <summary>
-        /// Holds each check box strongly until RemoveCheckedListener runs. Only one wrapper per
-        /// check box is tracked.
+        /// Holds each check box strongly until RemoveCheckedListener runs. One wrapper is tracked
+        /// per check box and listener.
         /// </summary>
-        static Dictionary<CheckBox, RoutedEventHandler> _handlers = new Dictionary<CheckBox, RoutedEventHandler>();
+        static Dictionary<(CheckBox, EventHandler), RoutedEventHandler> _handlers = new Dictionary<(CheckBox, EventHandler), RoutedEventHandler>();
 
         public static bool? GetIsChecked(this CheckBox checkBox)
         {
@@ -30,26 +30,27 @@ namespace C1.WPF.Core
         }
 
         /// <summary>
-        /// The wrapper fires for all three states. Adding again replaces the tracked wrapper.
+        /// The wrapper fires for all three states. Adding the same listener again replaces the
+        /// tracked wrapper.
         /// </summary>
         public static void AddCheckedListener(this CheckBox checkBox, EventHandler handler)
         {
             RoutedEventHandler h = (s, e) => { handler(s, new EventArgs()); };
-            _handlers[checkBox] = h;
+            _handlers[(checkBox, handler)] = h;
             checkBox.Checked += h;
             checkBox.Unchecked += h;
             checkBox.Indeterminate += h;
         }
 
         /// <summary>
-        /// handler is not consulted; the tracked wrapper for checkBox is removed.
+        /// The tracked wrapper of handler on checkBox is removed.
         /// </summary>
         public static void RemoveCheckedListener(this CheckBox checkBox, EventHandler handler)
         {
             RoutedEventHandler h;
-            if (_handlers.TryGetValue(checkBox, out h))
+            if (_handlers.TryGetValue((checkBox, handler), out h))
             {
-                _handlers.Remove(checkBox);
+                _handlers.Remove((checkBox, handler));
                 checkBox.Checked -= h;
                 checkBox.Unchecked -= h;
                 checkBox.Indeterminate -= h;

@@ -166,8 +166,8 @@ namespace C1.WPF.Core
         }
 
         /// <summary>
-        /// Channels are expected in 0–1, and h comes out in degrees 0–360. Black gives s 0 and h
-        /// -1. For example, (1, 0.5, 0) gives h 30, s 1, v 1.
+        /// Channels are expected in 0–1, and h comes out in degrees 0–360. Black and the greys,
+        /// which have no hue, give s 0 and h -1. For example, (1, 0.5, 0) gives h 30, s 1, v 1.
         /// </summary>
         public static void RGBtoHSV(float r, float g, float b, out float h, out float s, out float v)
         {
@@ -177,7 +177,7 @@ namespace C1.WPF.Core
             v = max;
             float delta = max - min;
 
-            if (max != 0)
+            if (delta != 0)
             {
                 s = delta / max;
             }
@@ -344,101 +344,109 @@ namespace C1.WPF.Core
                 - hsla(360, 100%, 100%, 1) - hsla color "brackets" format
              */
 
-            c = c.ToLower();
-            // Input is lowercased first, so prefixes and hex digits match in any case.
-            if (c.IndexOf("#") == 0) // hex definition (#RRGGBB #AARRGGBB #RGB)
+            try
             {
-                if (c.Length == 4) // #RGB
+                c = c.ToLower();
+                // Input is lowercased first, so prefixes and hex digits match in any case.
+                if (c.IndexOf("#") == 0) // hex definition (#RRGGBB #AARRGGBB #RGB)
                 {
-                    a = (byte)255;
-                    // Each digit is doubled: "#f80" gives ff, 88, 00.
-                    r = byte.Parse(c.Substring(1, 1) + c.Substring(1, 1), System.Globalization.NumberStyles.HexNumber);
-                    g = byte.Parse(c.Substring(2, 1) + c.Substring(2, 1), System.Globalization.NumberStyles.HexNumber);
-                    b = byte.Parse(c.Substring(3, 1) + c.Substring(3, 1), System.Globalization.NumberStyles.HexNumber);
-                    return true;
-                }
-                else if (c.Length == 7) // #RRGGBB
-                {
-                    a = (byte)255;
-                    r = byte.Parse(c.Substring(1, 2), System.Globalization.NumberStyles.HexNumber);
-                    g = byte.Parse(c.Substring(3, 2), System.Globalization.NumberStyles.HexNumber);
-                    b = byte.Parse(c.Substring(5, 2), System.Globalization.NumberStyles.HexNumber);
-                    return true;
-                }
-                else if (c.Length == 9) //#AARRGGBB
-                {
-                    a = byte.Parse(c.Substring(1, 2), System.Globalization.NumberStyles.HexNumber);
-                    r = byte.Parse(c.Substring(3, 2), System.Globalization.NumberStyles.HexNumber);
-                    g = byte.Parse(c.Substring(5, 2), System.Globalization.NumberStyles.HexNumber);
-                    b = byte.Parse(c.Substring(7, 2), System.Globalization.NumberStyles.HexNumber);
-                    return true;
-                }
-                a = (byte)0;
-                r = (byte)0;
-                g = (byte)0;
-                b = (byte)0;
-                return false;
-            }
-            else if (c.IndexOf("rgb") == 0) // color definition (rgb, rgba)
-            {
-                int sbIndex = c.IndexOf('(');
-                int ebIndex = c.IndexOf(')');
-                if (sbIndex > -1 && ebIndex > -1) // rgb, rgba
-                {
-                    string[] comp = c.Substring(sbIndex + 1, ebIndex - (sbIndex + 1)).Split(new string[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (comp.Length > 2)
+                    if (c.Length == 4) // #RGB
                     {
-                        r = (byte)int.Parse(comp[0], System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-                        g = (byte)int.Parse(comp[1], System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-                        b = (byte)int.Parse(comp[2], System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-                        // Here alpha is an integer 0–255, unlike hsla, where it is a 0–1 fraction.
-                        a = (byte)(comp.Length > 3 ? (int.Parse(comp[3], System.Globalization.CultureInfo.InvariantCulture.NumberFormat)) : 255);
+                        a = (byte)255;
+                        // Each digit is doubled: "#f80" gives ff, 88, 00.
+                        r = byte.Parse(c.Substring(1, 1) + c.Substring(1, 1), System.Globalization.NumberStyles.HexNumber);
+                        g = byte.Parse(c.Substring(2, 1) + c.Substring(2, 1), System.Globalization.NumberStyles.HexNumber);
+                        b = byte.Parse(c.Substring(3, 1) + c.Substring(3, 1), System.Globalization.NumberStyles.HexNumber);
                         return true;
                     }
+                    else if (c.Length == 7) // #RRGGBB
+                    {
+                        a = (byte)255;
+                        r = byte.Parse(c.Substring(1, 2), System.Globalization.NumberStyles.HexNumber);
+                        g = byte.Parse(c.Substring(3, 2), System.Globalization.NumberStyles.HexNumber);
+                        b = byte.Parse(c.Substring(5, 2), System.Globalization.NumberStyles.HexNumber);
+                        return true;
+                    }
+                    else if (c.Length == 9) //#AARRGGBB
+                    {
+                        a = byte.Parse(c.Substring(1, 2), System.Globalization.NumberStyles.HexNumber);
+                        r = byte.Parse(c.Substring(3, 2), System.Globalization.NumberStyles.HexNumber);
+                        g = byte.Parse(c.Substring(5, 2), System.Globalization.NumberStyles.HexNumber);
+                        b = byte.Parse(c.Substring(7, 2), System.Globalization.NumberStyles.HexNumber);
+                        return true;
+                    }
+                    a = (byte)0;
+                    r = (byte)0;
+                    g = (byte)0;
+                    b = (byte)0;
+                    return false;
                 }
-            }
-            else if(c.IndexOf("hsl") == 0) // hsl, hsla - https://www.w3.org/TR/css-color-3/#hsl-color
-            {
-                int sbIndex = c.IndexOf('(');
-                int ebIndex = c.IndexOf(')');
-                if (sbIndex > -1 && ebIndex > -1) 
+                else if (c.IndexOf("rgb") == 0) // color definition (rgb, rgba)
                 {
-                    string[] comp = c.Substring(sbIndex + 1, ebIndex - (sbIndex + 1)).Split(new string[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
-                    if (comp.Length > 2) {
-                        // Hue is given in degrees and scaled to 0–1 for FromHSL. Saturation and
-                        // lightness are divided by 100 only when they end in "%".
-                        var h = (int.Parse(comp[0], System.Globalization.CultureInfo.InvariantCulture.NumberFormat)) / 360d;
-                        double tmpS;
-                        if (comp[1].EndsWith("%")) {
-                            tmpS = (int.Parse(comp[1].TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture.NumberFormat)) / 100d;
+                    int sbIndex = c.IndexOf('(');
+                    int ebIndex = c.IndexOf(')');
+                    if (sbIndex > -1 && ebIndex > -1) // rgb, rgba
+                    {
+                        string[] comp = c.Substring(sbIndex + 1, ebIndex - (sbIndex + 1)).Split(new string[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
+                        if (comp.Length > 2)
+                        {
+                            r = (byte)int.Parse(comp[0], System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+                            g = (byte)int.Parse(comp[1], System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+                            b = (byte)int.Parse(comp[2], System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+                            // Here alpha is an integer 0–255, unlike hsla, where it is a 0–1 fraction.
+                            a = (byte)(comp.Length > 3 ? (int.Parse(comp[3], System.Globalization.CultureInfo.InvariantCulture.NumberFormat)) : 255);
+                            return true;
                         }
-                        else {
-                            tmpS = (int.Parse(comp[1], System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
-                        }
+                    }
+                }
+                else if(c.IndexOf("hsl") == 0) // hsl, hsla - https://www.w3.org/TR/css-color-3/#hsl-color
+                {
+                    int sbIndex = c.IndexOf('(');
+                    int ebIndex = c.IndexOf(')');
+                    if (sbIndex > -1 && ebIndex > -1) 
+                    {
+                        string[] comp = c.Substring(sbIndex + 1, ebIndex - (sbIndex + 1)).Split(new string[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
+                        if (comp.Length > 2) {
+                            // Hue is given in degrees and scaled to 0–1 for FromHSL. Saturation and
+                            // lightness are divided by 100 only when they end in "%".
+                            var h = (int.Parse(comp[0], System.Globalization.CultureInfo.InvariantCulture.NumberFormat)) / 360d;
+                            double tmpS;
+                            if (comp[1].EndsWith("%")) {
+                                tmpS = (int.Parse(comp[1].TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture.NumberFormat)) / 100d;
+                            }
+                            else {
+                                tmpS = (int.Parse(comp[1], System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
+                            }
 
-                        double tmpL;
-                        if (comp[2].EndsWith("%")) {
-                            tmpL = (int.Parse(comp[2].TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture.NumberFormat)) / 100d;
-                        }
-                        else {
-                            tmpL = (int.Parse(comp[2], System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
-                        }
-                        // hsla alpha is a fraction: 0.5 gives (byte)127.5 = 127.
-                        a = (byte)((comp.Length > 3 ? double.Parse(comp[3], System.Globalization.CultureInfo.InvariantCulture.NumberFormat) : 1) * 255);
+                            double tmpL;
+                            if (comp[2].EndsWith("%")) {
+                                tmpL = (int.Parse(comp[2].TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture.NumberFormat)) / 100d;
+                            }
+                            else {
+                                tmpL = (int.Parse(comp[2], System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
+                            }
+                            // hsla alpha is a fraction: 0.5 gives (byte)127.5 = 127.
+                            a = (byte)((comp.Length > 3 ? double.Parse(comp[3], System.Globalization.CultureInfo.InvariantCulture.NumberFormat) : 1) * 255);
 
-                        FromHSL(h, tmpS, tmpL, out var tmpR, out var tmpG, out var tmpB);
-                        // FromHSL results are 0–1 and truncated to bytes; for example, hsl(120,
-                        // 100%, 50%) gives 0, 255, 0.
-                        r = (byte)(tmpR * 255);
-                        g = (byte)(tmpG * 255);
-                        b = (byte)(tmpB * 255);
-                        return true;
+                            FromHSL(h, tmpS, tmpL, out var tmpR, out var tmpG, out var tmpB);
+                            // FromHSL results are 0–1 and truncated to bytes; for example, hsl(120,
+                            // 100%, 50%) gives 0, 255, 0.
+                            r = (byte)(tmpR * 255);
+                            g = (byte)(tmpG * 255);
+                            b = (byte)(tmpB * 255);
+                            return true;
+                        }
                     }
                 }
             }
+            catch (Exception e) when (e is FormatException || e is OverflowException)
+            {
+                // Non-hex digits or non-integer components reject the text like any other, so
+                // Parse falls back to transparent black.
+            }
 
-            // This is reached by unknown prefixes, and by rgb or hsl text missing a bracket or
-            // holding fewer than three components.
+            // This is reached by unknown prefixes, by rgb or hsl text missing a bracket or
+            // holding fewer than three components, and by malformed numbers.
             a = (byte)0;
             r = (byte)0;
             g = (byte)0;

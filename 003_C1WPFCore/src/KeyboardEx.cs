@@ -32,15 +32,16 @@ namespace C1.WPF.Core
         public static Key GetKey(this KeyEventArgs keyEvent) => keyEvent.Key;
 
         /// <summary>
-        /// Only keys A–Z and NumPad0–NumPad9 go through the converter, and the first character of
-        /// its name is taken; any other key gives '\0'. The result is lower-cased unless Shift is
+        /// Only keys A–Z and NumPad0–NumPad9 go through the converter, and the last character of
+        /// its name is taken, the letter or the digit ("NumPad5" gives '5'); any other key gives
+        /// '\0'. The result is lower-cased unless Shift is
         /// held, and Caps Lock is not considered.
         /// </summary>
         public static char GetChar(this KeyEventArgs keyEvent)
         {
             var ch = ((Key.A <= keyEvent.Key && keyEvent.Key <= Key.Z)
                       || (Key.NumPad0 <= keyEvent.Key && keyEvent.Key <= Key.NumPad9))
-                ? new KeyConverter().ConvertToString(keyEvent.Key).FirstOrDefault()
+                ? new KeyConverter().ConvertToString(keyEvent.Key).LastOrDefault()
                 : '\0';
 
             var isShift = keyEvent.IsShiftPressed();

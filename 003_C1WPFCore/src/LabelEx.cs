@@ -148,9 +148,10 @@ namespace C1.WPF.Core
         }
 
         /// <summary>
-        /// HighLightAll searches each part separately and appends its matches, so the list is
-        /// grouped by part, not sorted by position. First and Last give at most one plain match per
-        /// part, or whole-word regex matches anchored at the start or end of the text.
+        /// HighLightAll searches each part separately and appends its matches; the list is then
+        /// sorted by position, which SetHighLight's overlap handling relies on. First and Last give
+        /// at most one plain match per part, or whole-word regex matches anchored at the start or
+        /// end of the text.
         /// </summary>
         static IEnumerable<(string, int)> GetHighLightMatches(string originalText, string[] queryParts, HighLightMode highLightMode, bool isMatchCase = false, bool isMatchWholeWord = false)
         {
@@ -198,7 +199,8 @@ namespace C1.WPF.Core
                 }
             }
 
-            return result;
+            // A stable sort, so parts found at the same position keep their listed order.
+            return result.OrderBy(match => match.Item2);
         }
 
         /// <summary>
@@ -263,7 +265,8 @@ namespace C1.WPF.Core
 
         /// <summary>
         /// HighLightFirst matches only at the very start of the text. HighLightLast matches only at
-        /// the end, allowing one trailing character, so "cat" matches in "a cat.".
+        /// the end, allowing one trailing non-word character, so "cat" matches in "a cat." but not
+        /// in "the cats".
         /// </summary>
         static string GetPatternFromHighLightMode(HighLightMode mode, string query)
         {
@@ -278,7 +281,7 @@ namespace C1.WPF.Core
                     pattern = $@"^(\b{Regex.Escape(query)}\b)";
                     break;
                 case HighLightMode.HighLightLast:
-                    pattern = $@"(\b{Regex.Escape(query)}(\b|.))$";
+                    pattern = $@"(\b{Regex.Escape(query)}\b\W?)$";
                     break;
             }
             return pattern;

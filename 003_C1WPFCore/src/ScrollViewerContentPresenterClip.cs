@@ -19,17 +19,22 @@ namespace C1.WPF.Core
         }
         public static readonly DependencyProperty ScrollContentPresenterProperty =
             DependencyProperty.Register("ScrollContentPresenter", typeof(ScrollContentPresenter), typeof(ScrollViewerContentPresenterClip),
-            new PropertyMetadata(null, (d, a) => (d as ScrollViewerContentPresenterClip)!.UpdateContentPresenter(a.NewValue as ScrollContentPresenter)));
+            new PropertyMetadata(null, (d, a) => (d as ScrollViewerContentPresenterClip)!.UpdateContentPresenter(a.OldValue as ScrollContentPresenter, a.NewValue as ScrollContentPresenter)));
 
         /// <summary>
-        /// Rebuilds whenever the presenter resizes, and once right away for the new value.
+        /// Rebuilds whenever the presenter resizes, and once right away for the new value. The
+        /// previous presenter is no longer listened to.
         /// </summary>
-        private void UpdateContentPresenter(ScrollContentPresenter? scrollContentPresenter)
+        private void UpdateContentPresenter(ScrollContentPresenter? oldScrollContentPresenter, ScrollContentPresenter? scrollContentPresenter)
         {
+            if (oldScrollContentPresenter != null)
+                oldScrollContentPresenter.SizeChanged -= OnScrollContentPresenterSizeChanged;
             if (scrollContentPresenter != null)
-                scrollContentPresenter.SizeChanged += (object s, SizeChangedEventArgs e) => UpdateOutput();
+                scrollContentPresenter.SizeChanged += OnScrollContentPresenterSizeChanged;
             UpdateOutput();
         }
+
+        private void OnScrollContentPresenterSizeChanged(object s, SizeChangedEventArgs e) => UpdateOutput();
 
         private Geometry? _output;
         public Geometry? Output

@@ -138,11 +138,7 @@ namespace C1.WPF.Core
             // the behavior has been detached from that viewer by then.
             if (ScrollViewer.Content == null)
             {
-                ScrollViewer.Loaded += (s, e) =>
-                {
-                    if (s == ScrollViewer)
-                        OnAttached();
-                };
+                ScrollViewer.Loaded += OnScrollViewerLoaded;
                 return;
             }
             var scrollViewerContent = ScrollViewer.Content as FrameworkElement;
@@ -160,6 +156,13 @@ namespace C1.WPF.Core
             {
                 SetScrollViewerContent(scrollViewerContent);
             }
+        }
+
+        private void OnScrollViewerLoaded(object sender, RoutedEventArgs e)
+        {
+            // Retried once, so a later load of the viewer does not attach again.
+            ScrollViewer.Loaded -= OnScrollViewerLoaded;
+            OnAttached();
         }
 
         private void OnItemsPresenterLayoutUpdated(object sender, System.EventArgs e)
@@ -226,6 +229,7 @@ namespace C1.WPF.Core
             _listenDragGesture = false;
             if (ScrollViewer != null)
             {
+                ScrollViewer.Loaded -= OnScrollViewerLoaded;
                 if (ScrollViewer.Content is ItemsPresenter itemsPresenter)
                 {
                     itemsPresenter.LayoutUpdated -= OnItemsPresenterLayoutUpdated;

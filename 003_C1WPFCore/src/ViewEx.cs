@@ -446,12 +446,12 @@ namespace C1.WPF.Core
         }
 
         /// <summary>
-        /// The point is in this element's coordinates. The result is null when the visual hit is
-        /// not a FrameworkElement.
+        /// The point is in this element's coordinates. The result is null when nothing is hit or
+        /// the visual hit is not a FrameworkElement.
         /// </summary>
         internal static FrameworkElement HitTest(this FrameworkElement view, Point point, double zoomScale = 1)
         {
-            return VisualTreeHelper.HitTest(view, point).VisualHit as FrameworkElement;
+            return VisualTreeHelper.HitTest(view, point)?.VisualHit as FrameworkElement;
         }
 
         internal static bool IsDesignTime(this FrameworkElement view)

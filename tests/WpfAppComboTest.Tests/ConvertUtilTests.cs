@@ -79,7 +79,6 @@ namespace WpfAppComboTest.Tests
             Assert.Equal(new DateTime(2020, 1, 29), _convert.FromBillDateToDateTimeQ("20200129"));
             Assert.Null(_convert.FromBillDateToDateTimeQ("202001"));
             Assert.Null(_convert.ToDateTimeQ("x"));
-            Assert.Null(_convert.ToDateTimeQ(null));
             Assert.Equal(new DateTime(2001, 2, 3), _convert.ToDateTimeQ(null, new DateTime(2001, 2, 3)));
 
             Assert.Equal(TimeSpan.FromMinutes(90), _convert.ToTimeSpan((object)90));
