@@ -258,6 +258,7 @@ namespace C1.WPF.Core
 						ArrangeLine(accumulatedV, lineSize.V, firstInLine, counter, useItemU, itemU);
 						accumulatedV += lineSize.V;
 						lineSize = sz;
+						firstInLine = counter;
 						if (sz.U > panelSize.U) // Element is wider then the constraint - give it a separate line				
 						{
 							// The oversized child is arranged alone, and the next line starts
@@ -265,8 +266,8 @@ namespace C1.WPF.Core
 							ArrangeLine(accumulatedV, sz.V, counter, counter + 1, useItemU, itemU);
 							accumulatedV += sz.V;
 							lineSize = new UVSize(this.Orientation);
+							firstInLine = counter + 1;
 						}
-						firstInLine = sz.U > panelSize.U ? counter + 1 : counter;
 					}
 
 					// put item to current line
