@@ -24,8 +24,7 @@ namespace WpfAppComboTest
         /// </summary>
         private void AutoCompleteComboBox_Loaded(object sender, RoutedEventArgs e) 
         {
-     string      strfilePath = "DataTable.txt";
-            string[] allLines = System.IO.File.ReadAllLines(strfilePath);
+            string[] allLines = System.IO.File.ReadAllLines("DataTable.txt");
             // Loaded fires again after each unload, so the list is built afresh.
             lstList_Stock = new List<ComboBoxStockInfo>();
             if (allLines.Length != 0)
@@ -44,7 +43,7 @@ namespace WpfAppComboTest
                     };
                     lstList_Stock.Add(comboBoxStockInfo);
                 }
-                _cmbCustomers.ItemsSource = lstList_Stock;
+                _cmbStocks.ItemsSource = lstList_Stock;
             }
         }
 
@@ -69,21 +68,20 @@ namespace WpfAppComboTest
         bool bStartWith = false;
         private string word_to_pattern(string word)
         {
-            string ss = word;
             string pat = "";
             // Shared field set as a side effect; callers read it right after calling this method.
             bStartWith = true;
-            for (int i = 0; i < ss.Length; i++)
+            for (int i = 0; i < word.Length; i++)
             {
                 // 한글 첫글자모(ㄱ-ㅎ:12593-12622)인 경우
-                if (ss[i] >= 12593 && ss[i] <= 12622)
+                if (word[i] >= 12593 && word[i] <= 12622)
                 {
                     //첫글자 모르는경우 아무글자 모두 출력하는 형태로 변경
                     bStartWith = false;
                     // word에 해당하는 검색 패턴문자열 생성
                     for (int j = 0; j < chr.Length; j++)
                     {
-                        if (ss[i] == chr[j])
+                        if (word[i] == chr[j])
                         {
                             // 한글완성형
                             // https://www.unicode.org/charts/PDF/U3130.pdf
@@ -96,70 +94,70 @@ namespace WpfAppComboTest
                     }
                 }
                 // 한글인경우, 11172자
-                else if (ss[i] >= 44032)
+                else if (word[i] >= 44032)
                 {
                     // A full syllable, letter or digit stands for itself in the pattern; prefix
                     // search applies unless a consonant occurs.
-                    pat += Regex.Escape(ss[i].ToString());
+                    pat += Regex.Escape(word[i].ToString());
                 }
                 // 영문인경우(65-122)
-                else if (ss[i] >= 65 && ss[i] <= 122)
+                else if (word[i] >= 65 && word[i] <= 122)
                 {
-                    pat += Regex.Escape(ss[i].ToString());
+                    pat += Regex.Escape(word[i].ToString());
                 }
                 // 숫자인경우(48-57)
-                else if (ss[i] >= 48 && ss[i] <= 57)
+                else if (word[i] >= 48 && word[i] <= 57)
                 {
-                    pat += Regex.Escape(ss[i].ToString());
+                    pat += Regex.Escape(word[i].ToString());
                 }
             }
             return pat;
         }
 
-        private void _cmbCustomers_SelectedItemChanged(object sender, C1.WPF.Core.PropertyChangedEventArgs<object> e)
+        private void _cmbStocks_SelectedItemChanged(object sender, C1.WPF.Core.PropertyChangedEventArgs<object> e)
         {
             System.Diagnostics.Debug.WriteLine(e.NewValue);
         }
 
-        private void _cmbCustomers_TextChanged(object sender, TextChangedEventArgs e)
+        private void _cmbStocks_TextChanged(object sender, TextChangedEventArgs e)
         {
             string strTxt = ((TextBox)e.OriginalSource).Text;
             string strPattern = word_to_pattern(strTxt.ToUpper());
-            List<ComboBoxStockInfo> liinsuSteelBasis = new List<ComboBoxStockInfo>();
+            List<ComboBoxStockInfo> lstMatch_Stock = new List<ComboBoxStockInfo>();
             if (bStartWith)
             {
                 // Prefix search, case-insensitive through ToUpper on both sides.
-                liinsuSteelBasis = lstList_Stock.Where(x => x.STOCK_NAME.ToUpper().StartsWith(strTxt.ToUpper())).ToList();
+                lstMatch_Stock = lstList_Stock.Where(x => x.STOCK_NAME.ToUpper().StartsWith(strTxt.ToUpper())).ToList();
             }
             else
             {
                 // The pattern has no anchor, so the consonants may match anywhere in the name, not
                 // only at its start.
-                liinsuSteelBasis = lstList_Stock.Where(x => Regex.IsMatch(x.STOCK_NAME.ToUpper(), strPattern)).ToList();
+                lstMatch_Stock = lstList_Stock.Where(x => Regex.IsMatch(x.STOCK_NAME.ToUpper(), strPattern)).ToList();
             }
             // An empty result leaves the previous list in place instead of showing nothing.
-            if (liinsuSteelBasis.Any())
+            if (lstMatch_Stock.Any())
             {
-                _cmbCustomers.ItemsSource = liinsuSteelBasis;
+                _cmbStocks.ItemsSource = lstMatch_Stock;
             }
         }
 
-        private void _cmbCustomers_ValidateInput(object sender, C1.WPF.Input.ValidateInputEventArgs e)
+        private void _cmbStocks_ValidateInput(object sender, C1.WPF.Input.ValidateInputEventArgs e)
         {
             string strTxt = e.Input.ToString();
             string strPattern = word_to_pattern(strTxt.ToUpper());
-            List<ComboBoxStockInfo> liinsuSteelBasis = new List<ComboBoxStockInfo>();
+            List<ComboBoxStockInfo> lstMatch_Stock = new List<ComboBoxStockInfo>();
             if (bStartWith)
             {
-                liinsuSteelBasis = lstList_Stock.Where(x => x.STOCK_NAME.ToUpper().StartsWith(strTxt.ToUpper())).ToList();
+                lstMatch_Stock = lstList_Stock.Where(x => x.STOCK_NAME.ToUpper().StartsWith(strTxt.ToUpper())).ToList();
             }
             else
             {
-                liinsuSteelBasis = lstList_Stock.Where(x => Regex.IsMatch(x.STOCK_NAME.ToUpper(), strPattern)).ToList();
+                lstMatch_Stock = lstList_Stock.Where(x => Regex.IsMatch(x.STOCK_NAME.ToUpper(), strPattern)).ToList();
             }
-            if (liinsuSteelBasis.Any())
+            if (lstMatch_Stock.Any())
             {
-                _cmbCustomers.ItemsSource = liinsuSteelBasis;
+                _cmbStocks.ItemsSource = lstMatch_Stock;
             }
         }
     }
