@@ -12,7 +12,7 @@ namespace WpfAppComboTest
     /// </summary>
     public class ConvertUtil
     {
-        #region Singlton
+        #region Singleton
         static ConvertUtil m_ConvertUtil;
         private ConvertUtil() { }
         public static ConvertUtil Instance
@@ -353,11 +353,11 @@ namespace WpfAppComboTest
             }
         }
         /// <summary>
-        /// nt32으로 변경
+        /// Int32으로 변경
         /// </summary>
         /// <param name="obj">변경할 객체</param>
         /// <param name="defaultvalue">obj 가 변경되지 않는 경우</param>
-        /// <returns>nt32</returns>
+        /// <returns>Int32</returns>
         public int ToInt32(object obj, int defaultvalue)
         {
             try
