@@ -539,7 +539,7 @@ namespace C1.WPF.Input
 		{
 			get
 			{
-				return (object)GetValue(PlaceholderProperty);
+				return GetValue(PlaceholderProperty);
 			}
 			set
 			{
