@@ -460,9 +460,9 @@ namespace C1.WPF.Input
 
 		private T GetTemplateChild<T>(string childName, bool required, ref string errors) where T : class
 		{
-			DependencyObject obj2 = base.GetTemplateChild(childName);
-			ApplyTemplateHelper.VerifyTemplateChild(typeof(T), "template part", childName, obj2, required, ref errors);
-			return (obj2 as T);
+			DependencyObject child = base.GetTemplateChild(childName);
+			ApplyTemplateHelper.VerifyTemplateChild(typeof(T), "template part", childName, child, required, ref errors);
+			return (child as T);
 		}
 
 		/// <summary>

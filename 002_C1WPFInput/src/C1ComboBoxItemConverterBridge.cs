@@ -25,7 +25,7 @@ namespace C1.WPF.Input
 			// Empty text always converts to null, never to an item or free text.
 			if (text.Length == 0)
 				return null;
-			var retVal = (object)null;
+			object retVal = null;
 
 			if (retVal == null)
 			{

@@ -92,7 +92,7 @@ namespace C1.WPF.Input
 		T GetTemplateChild<T>(string childName, bool required, ref string errors) where T : class
 		{
 			var child = GetTemplateChild(childName);
-			ApplyTemplateHelper.VerifyTemplateChild(typeof(T), "template part", (string)childName, child, required, ref errors);
+			ApplyTemplateHelper.VerifyTemplateChild(typeof(T), "template part", childName, child, required, ref errors);
 			return child as T;
 		}
 		/// <summary>

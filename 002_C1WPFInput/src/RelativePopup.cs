@@ -167,7 +167,7 @@ namespace C1.WPF.Input
             {
                 var child = _popup.Child as FrameworkElement;
 
-                var flowDir = ((FrameworkElement)_popup).FlowDirection;
+                var flowDir = _popup.FlowDirection;
                 var effectiveFlowDirection = _ignoreFlowDirection ? FlowDirection.LeftToRight : flowDir;
 
                 // DesiredSize requires the child to have been measured; before that it is zero and

@@ -584,8 +584,6 @@ namespace C1.WPF.Input
                     {
                         indexStartPositive = indexStartNegative;
                     }
-
-                    PromptToken previousPromptToken = (PromptToken)Tokens[indexStartNegative];
                 }
 
                 // Leaves out one more prompt to the left so the copy source starts just past the
@@ -763,7 +761,6 @@ namespace C1.WPF.Input
                 return;
             }
 
-            CultureInfo culture = Culture;
             List<PromptToken> content = new List<PromptToken>(Tokens.Count);
             for (int i = 0; i < Tokens.Count; ++i)
             {
