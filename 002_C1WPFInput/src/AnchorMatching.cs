@@ -4,22 +4,21 @@ using System.Windows.Controls;
 using C1.WPF.Core;
 namespace C1.WPF.Input
 {
-	// Summary:
-	//     Specifies the matching behavior between two related anchors.
+	/// <summary>
+	/// Specifies the matching behavior between two related anchors.
+	/// </summary>
 	public struct AnchorMatching
 	{
-		// Summary:
-		//     Gets or sets the anchor position of the fixed element.
-		//     
-		// Returns:
-		//     The anchor position of the fixed element.
+		/// <summary>
+		/// Gets or sets the anchor position of the fixed element.
+		/// </summary>
+		/// <value>The anchor position of the fixed element.</value>
 		public Anchor FixedElementAnchor { get; set; }
-		//
-		// Summary:
-		//     Gets or sets the anchor position of the movable element.
-		//     
-		// Returns:
-		//     The anchor position of the movable element.
+
+		/// <summary>
+		/// Gets or sets the anchor position of the movable element.
+		/// </summary>
+		/// <value>The anchor position of the movable element.</value>
 		public Anchor MoveableElementAnchor { get; set; }
 
 		/// <summary>

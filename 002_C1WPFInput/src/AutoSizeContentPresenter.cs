@@ -8,8 +8,9 @@ using C1.Util.Licensing;
 
 namespace C1.WPF.Input
 {
-	// Summary:
-	//     Container for content that does not shrink when its content is reduced in Size.
+	/// <summary>
+	/// Container for content that does not shrink when its content is reduced in Size.
+	/// </summary>
 	public class AutoSizeContentPresenter : ContentPresenter
 	{
 		/// <summary>
@@ -18,33 +19,32 @@ namespace C1.WPF.Input
 		/// </summary>
 		private Size _cachedSize;
 
-		// Summary:
-		//     Instantiates a new instance of the AutoSizeContentPresenter class.
+		/// <summary>
+		/// Instantiates a new instance of the AutoSizeContentPresenter class.
+		/// </summary>
 		public AutoSizeContentPresenter()
 		{
 			LicenseHelper.Validate(typeof(AutoSizeContentPresenter), this);
 		}
-		// Summary:
-		//     Identifies the AutoSizeMode dependency property.
+		/// <summary>
+		/// Identifies the AutoSizeMode dependency property.
+		/// </summary>
 		public static readonly DependencyProperty AutoSizeModeProperty = DependencyPropertyEx.Register<AutoSizeContentPresenter, AutoSizeMode>("AutoSizeMode", AutoSizeMode.GrowAndShrink, null,
 			(c, o, n) => c.OnAutoSizeModePropertyChanged(o, n));
-		// Summary:
-		//     Invalidates the auto size.
+		/// <summary>
+		/// Invalidates the auto size.
+		/// </summary>
 		public void InvalidateAutoSize()
 		{
 			// Resetting to 0x0 lets the next measure start again from the current content size.
 			_cachedSize = default(Size);
 			this.InvalidateMeasure();
 		}
-		// Summary:
-		//     Measures  the size in layout required for child elements and determines their Size.
-		//     
-		// Parameters:
-		//   availableSize:
-		//     The available size passed on to the base measurement.
-		//
-		// Returns:
-		//     Always returns the required size.
+		/// <summary>
+		/// Measures  the size in layout required for child elements and determines their Size.
+		/// </summary>
+		/// <param name="availableSize">The available size passed on to the base measurement.</param>
+		/// <returns>Always returns the required size.</returns>
 		protected override Size MeasureOverride(Size availableSize)
 		{
 			Size size = base.MeasureOverride(availableSize);
@@ -66,12 +66,11 @@ namespace C1.WPF.Input
 			// resumes from the old maximum.
 			return size;
 		}
-		// Summary:
-		//     Gets or sets the AutoSizeMode associated with this
-		//     presenter.
-		//     
-		// Returns:
-		//     A AutoSizeMode value that defines the size behavior.
+		/// <summary>
+		/// Gets or sets the AutoSizeMode associated with this
+		/// presenter.
+		/// </summary>
+		/// <value>A AutoSizeMode value that defines the size behavior.</value>
 		public AutoSizeMode AutoSizeMode
 		{
 			get { return (AutoSizeMode)GetValue(AutoSizeModeProperty); }

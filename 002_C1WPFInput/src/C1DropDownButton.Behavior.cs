@@ -14,7 +14,7 @@ namespace C1.WPF.Input
 {
 	public partial class C1DropDownButton
 	{
-		#region ** Contructor
+		#region ** Constructor
 		public C1DropDownButton()
 		{
 			C1.Util.Licensing.LicenseHelper.Validate(typeof(C1DropDownButton),this);

@@ -16,7 +16,7 @@ namespace C1.WPF.Input
 			// new state.
 			OnIsDropDownOpenChanged(oldValue); 
 			
-			if (IsDropDownOpenChanged != null && _throwIsDropDownOpenChanged)
+			if (IsDropDownOpenChanged != null && _raiseIsDropDownOpenChanged)
 			{
 				IsDropDownOpenChanged(this, new PropertyChangedEventArgs<bool>
 				{

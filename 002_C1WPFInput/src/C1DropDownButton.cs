@@ -290,7 +290,7 @@ namespace C1.WPF.Input
 		/// <summary>
 		/// IsDropDownOpenChanged is raised only while this is true; it starts true.
 		/// </summary>
-		private bool _throwIsDropDownOpenChanged = true;
+		private bool _raiseIsDropDownOpenChanged = true;
 		/// <summary>
 		/// True while UpdateIsDropDownOpen writes the state into the toggle button and the popup.
 		/// This keeps the Checked, Unchecked and Closed events those writes raise from being fed
