@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using C1.Util.Localization;
 using C1.Util.Licensing;
 
 namespace C1.WPF.Core

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using C1.WPF.Internal;
 
 namespace C1.WPF.Core
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Controls;
-using C1.WPF.Internal;
 
 namespace C1.WPF.Core
 {

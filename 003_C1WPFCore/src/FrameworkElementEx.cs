@@ -8,7 +8,6 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using C1.WPF.Internal;
 using SmartAssembly.Attributes;
 
 namespace C1.WPF.Core

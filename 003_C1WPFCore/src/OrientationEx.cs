@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using C1.WPF.Internal;
 
 namespace C1.WPF.Core
 {

@@ -1,7 +1,6 @@
 using System.Reflection;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using C1.WPF.Internal;
 
 namespace C1.WPF.Core
 {
