@@ -117,9 +117,6 @@ namespace C1.WPF.Core
         {
             if (_root != null)
             {
-                foreach (var icon in _root.Children())
-                {
-                }
                 // Clearing first lets every rebuild re-add all items in collection order.
                 _root.ClearChildren();
                 foreach (var icon in Icons)

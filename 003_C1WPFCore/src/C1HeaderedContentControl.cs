@@ -56,7 +56,7 @@ public static readonly System.Windows.DependencyProperty HeaderProperty =
 		/// </summary>
 		public System.Object Header
 		{
-			get { return (System.Object)GetValue(HeaderProperty); }
+			get { return GetValue(HeaderProperty); }
 			set { SetValue(HeaderProperty, value); }
 		}
 

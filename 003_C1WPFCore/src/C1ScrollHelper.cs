@@ -111,9 +111,9 @@ namespace C1.WPF.Core
 
             if (!_scrollStarted)
             {
-                Start((MouseWheelEventArgs)e);
+                Start(e);
             }
-            double increment = (double)e.Delta;
+            double increment = e.Delta;
             if (_continuousScroll)
             {
                 // Wheel notches that arrive during easing add to the target, so quick scrolling
@@ -126,10 +126,10 @@ namespace C1.WPF.Core
                 RaiseScrollDelta(e, _cumulativeScroll, increment);
                 // Without easing each notch is its own session: Started, one Delta and Completed
                 // all happen within this call.
-                Complete((MouseWheelEventArgs)e);
+                Complete(e);
             }
             if(_handleMouseWheel)
-                ((MouseWheelEventArgs)e).Handled = true;
+                e.Handled = true;
         }
 
         private void RaiseScrollStarted(RoutedEventArgs originalArgs)

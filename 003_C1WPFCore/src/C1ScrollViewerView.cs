@@ -105,9 +105,9 @@ namespace C1.WPF.Core
         {
             var view = obj as C1ScrollViewerView;
 
-            // The cast picks the overloaded ==, whose reference check on the first operand stops
-            // the two operators from calling each other forever.
-            if (view == (C1ScrollViewerView)null)
+            // This uses the overloaded ==, whose reference check on the first operand stops the
+            // two operators from calling each other forever.
+            if (view == null)
             {
                 return false;
             }

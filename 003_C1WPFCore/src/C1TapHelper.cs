@@ -146,8 +146,7 @@ namespace C1.WPF.Core
                 return;
 
             _isRightTapped = C1InputEventArgs.IsRightButtonDown(e);
-            bool handled = false;
-            handled = C1InputEventArgs.GetIsHandled(e);
+            bool handled = C1InputEventArgs.GetIsHandled(e);
             if (_raiseTapOnPointerPressed)
             {
                 // Tapped on press is raised only when the press is not handled, unless

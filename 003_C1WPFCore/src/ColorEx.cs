@@ -79,9 +79,9 @@ namespace C1.WPF.Core
             byte PA, PR, PG, PB;
             ColorEx.GetARGB(backgroundColor, out PA, out PR, out PG, out PB);
 
-            byte r = (byte)((float)R * amount + (float)PR * (1f - amount));
-            byte g = (byte)((float)G * amount + (float)PG * (1f - amount));
-            byte b = (byte)((float)B * amount + (float)PB * (1f - amount));
+            byte r = (byte)(R * amount + PR * (1f - amount));
+            byte g = (byte)(G * amount + PG * (1f - amount));
+            byte b = (byte)(B * amount + PB * (1f - amount));
 
             return FromARGB(255, r, g, b);
 
@@ -116,15 +116,15 @@ namespace C1.WPF.Core
             byte PA, PR, PG, PB;
             GetARGB(back, out PA, out PR, out PG, out PB);
 
-            double fA = (float)A / 255d;
-            double fPA = (float)PA / 255d;
+            double fA = A / 255d;
+            double fPA = PA / 255d;
             // For translucent over opaque, each channel moves from the background toward color by
             // fA. For example, A 128 with R 255 over R 0 gives about 128, fully opaque.
             if (fA < 1 && fPA == 1)
             {
-                double r = fA * ((float)R - (float)PR) + (float)PR;
-                double g = fA * ((float)G - (float)PG) + (float)PG;
-                double b = fA * (float)(B - PB) + (float)PB;
+                double r = fA * (R - PR) + PR;
+                double g = fA * (G - PG) + PG;
+                double b = fA * (B - PB) + PB;
                 return FromARGB(255, (byte)Math.Round(r), (byte)Math.Round(g), (byte)Math.Round(b));
             }
             else if (fA < 1 && fPA < 1)
@@ -352,7 +352,7 @@ namespace C1.WPF.Core
                 {
                     if (c.Length == 4) // #RGB
                     {
-                        a = (byte)255;
+                        a = 255;
                         // Each digit is doubled: "#f80" gives ff, 88, 00.
                         r = byte.Parse(c.Substring(1, 1) + c.Substring(1, 1), System.Globalization.NumberStyles.HexNumber);
                         g = byte.Parse(c.Substring(2, 1) + c.Substring(2, 1), System.Globalization.NumberStyles.HexNumber);
@@ -361,7 +361,7 @@ namespace C1.WPF.Core
                     }
                     else if (c.Length == 7) // #RRGGBB
                     {
-                        a = (byte)255;
+                        a = 255;
                         r = byte.Parse(c.Substring(1, 2), System.Globalization.NumberStyles.HexNumber);
                         g = byte.Parse(c.Substring(3, 2), System.Globalization.NumberStyles.HexNumber);
                         b = byte.Parse(c.Substring(5, 2), System.Globalization.NumberStyles.HexNumber);
@@ -375,10 +375,10 @@ namespace C1.WPF.Core
                         b = byte.Parse(c.Substring(7, 2), System.Globalization.NumberStyles.HexNumber);
                         return true;
                     }
-                    a = (byte)0;
-                    r = (byte)0;
-                    g = (byte)0;
-                    b = (byte)0;
+                    a = 0;
+                    r = 0;
+                    g = 0;
+                    b = 0;
                     return false;
                 }
                 else if (c.IndexOf("rgb") == 0) // color definition (rgb, rgba)
@@ -447,10 +447,10 @@ namespace C1.WPF.Core
 
             // This is reached by unknown prefixes, by rgb or hsl text missing a bracket or
             // holding fewer than three components, and by malformed numbers.
-            a = (byte)0;
-            r = (byte)0;
-            g = (byte)0;
-            b = (byte)0;
+            a = 0;
+            r = 0;
+            g = 0;
+            b = 0;
             return false;
         }
 

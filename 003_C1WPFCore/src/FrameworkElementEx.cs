@@ -134,8 +134,7 @@ namespace C1.WPF.Core
             {
                 // A transform failure yields an empty rect at the origin, meaning nothing of the
                 // element is visible.
-                Rect accumClip = new Rect();
-                return accumClip;
+                return new Rect();
             }
 
             return element.GetAccumulatedClip(location, clipParentRenderSize);
@@ -157,7 +156,7 @@ namespace C1.WPF.Core
 
         private static bool IsWinFormsHost(FrameworkElement elem)
         {
-            UIElement child = elem as UIElement;
+            UIElement child = elem;
             AdornerDecorator adorned = elem as AdornerDecorator;
             if (adorned != null)
             {
@@ -228,7 +227,7 @@ namespace C1.WPF.Core
             // the root if the target is never met.
             foreach (FrameworkElement p in ViewEx.GetParents(from, true))
             {
-                UIElement element = (UIElement)p;
+                UIElement element = p;
                 element.InvalidateMeasure();
 
                 if (element == target)

@@ -26,7 +26,7 @@ namespace C1.WPF.Core
         public static int AbsMod(int x, int m)
         {
             var res = x % m;
-            return res >= 0 ? res : (int)(res + m);
+            return res >= 0 ? res : res + m;
         }
 
         internal static double Max(params double[] values)

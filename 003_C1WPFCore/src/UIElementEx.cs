@@ -78,7 +78,7 @@ namespace C1.WPF.Core
                     // entries stay as they are.
                     for (int childIndex = childrenCount; childIndex < firstParentGroupChildren.Count; ++childIndex)
                     {
-                        firstParentGroupChildren[childIndex] = (Transform)((GeneralTransform)firstParentGroupChildren[childIndex]).Inverse;
+                        firstParentGroupChildren[childIndex] = (Transform)firstParentGroupChildren[childIndex].Inverse;
                     }
                 }
 
