@@ -72,7 +72,7 @@ namespace C1.WPF.Core
                 if (!(regularValue is BindingExpression && (regularValue as BindingExpression).ParentBinding.ConverterParameter == _bindingMarker))
                     return;
 
-            var bndng = new Binding
+            var binding = new Binding
             {
                 Path = new PropertyPath(sourcePropertyName),
                 Source = source,
@@ -80,7 +80,7 @@ namespace C1.WPF.Core
                 ConverterParameter = _bindingMarker,
             };
 
-            target.SetBinding(dp, bndng);
+            target.SetBinding(dp, binding);
 
             // If the style, or any style it is based on, sets dp, the binding just set is removed
             // again so the style value applies.

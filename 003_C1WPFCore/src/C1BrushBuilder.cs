@@ -96,7 +96,7 @@ namespace C1.WPF.Core
                     }
                     else if (DesignBrush is GradientBrush)
                     {
-                        var gradintBrush = DesignBrush as GradientBrush;
+                        var gradientBrush = DesignBrush as GradientBrush;
                         GradientBrush brush;
                         // Only linear and radial geometry is copied here. The settings shared by
                         // all gradients are copied below for both.
@@ -120,18 +120,18 @@ namespace C1.WPF.Core
                                 RadiusY = rgb.RadiusY,
                             };
                         }
-                        brush.ColorInterpolationMode = gradintBrush.ColorInterpolationMode;
-                        brush.MappingMode = gradintBrush.MappingMode;
-                        brush.RelativeTransform = gradintBrush.RelativeTransform;
-                        brush.SpreadMethod = gradintBrush.SpreadMethod;
-                        brush.Transform = gradintBrush.Transform;
+                        brush.ColorInterpolationMode = gradientBrush.ColorInterpolationMode;
+                        brush.MappingMode = gradientBrush.MappingMode;
+                        brush.RelativeTransform = gradientBrush.RelativeTransform;
+                        brush.SpreadMethod = gradientBrush.SpreadMethod;
+                        brush.Transform = gradientBrush.Transform;
 
                         brush.Opacity = Input.Opacity;
 
                         // Every stop is shifted against the same Input colour, so the tonal spread
                         // of the design gradient is kept.
                         var baseColor = GetColor(Input);
-                        foreach (var gs in gradintBrush.GradientStops)
+                        foreach (var gs in gradientBrush.GradientStops)
                         {
                             brush.GradientStops.Add(new GradientStop()
                             {

@@ -62,12 +62,12 @@ namespace C1.WPF.Core
             // A null value throws instead of returning null.
             if (value == null) throw new System.ArgumentNullException("value");
 
-            var cs = value as C1HierarchicalPresenter;
+            var presenter = value as C1HierarchicalPresenter;
 
             // A presenter shows its header's text; any other object, or a presenter without a
             // header, falls back to ToString.
-            if (cs != null && cs.Header != null) 
-                return cs.Header.ToString();
+            if (presenter != null && presenter.Header != null) 
+                return presenter.Header.ToString();
             else
                 return value.ToString();
         }

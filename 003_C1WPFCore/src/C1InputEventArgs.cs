@@ -136,11 +136,11 @@ namespace C1.WPF.Core
         {
             if (originalArgs is MouseEventArgs)
             {
-                var mea = originalArgs as MouseEventArgs;
-                if (mea.StylusDevice == null)
+                var mouseArgs = originalArgs as MouseEventArgs;
+                if (mouseArgs.StylusDevice == null)
                     return C1PointerDeviceType.Mouse;
 
-                if (mea.StylusDevice.StylusButtons.Count == 1)
+                if (mouseArgs.StylusDevice.StylusButtons.Count == 1)
                     return C1PointerDeviceType.Touch;
 
                 return C1PointerDeviceType.Pen;

@@ -283,9 +283,9 @@ namespace C1.WPF.Core
                         {
                             string className = clsMatch.Groups["className"].Value;
                             Style style = new Style(typeof(Shape));
-                            foreach (Capture cpt in clsMatch.Groups["setter"].Captures)
+                            foreach (Capture capture in clsMatch.Groups["setter"].Captures)
                             {
-                                var setter = cpt.Value.Split(":", StringSplitOptions.RemoveEmptyEntries);
+                                var setter = capture.Value.Split(":", StringSplitOptions.RemoveEmptyEntries);
                                 if(setter.Length == 2 && setter[0].ToLower() == "fill")
                                 {
                                     style.AddSetter(Shape.FillProperty, ColorEx.Parse(setter[1]));

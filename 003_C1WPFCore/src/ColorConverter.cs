@@ -49,10 +49,10 @@ namespace C1.WPF.Core
             }
             else if (value is double)
             {
-                var intCnv = (double)value;
+                var hue = (double)value;
                 // A double is read as a hue in 0..1 at full saturation and mid luminance. Example:
                 // 0 gives pure red.
-                var c = new C1HslColor((float)intCnv, 1, 0.5f);
+                var c = new C1HslColor((float)hue, 1, 0.5f);
                 color = c.ToColor();
             }
 

@@ -19,11 +19,11 @@ namespace C1.WPF.Core
         {
             if (relativeToElement == null)
                 return null;
-            DependencyObject fse = FocusManager.GetFocusScope(relativeToElement);
-            if (fse == null)
+            DependencyObject focusScope = FocusManager.GetFocusScope(relativeToElement);
+            if (focusScope == null)
                 return null;
 
-            return FocusManager.GetFocusedElement(fse) as FrameworkElement;
+            return FocusManager.GetFocusedElement(focusScope) as FrameworkElement;
         }
 
         internal static void BindInputMethodProperties(this FrameworkElement element, FrameworkElement source)
